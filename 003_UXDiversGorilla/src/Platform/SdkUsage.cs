@@ -1,0 +1,11 @@
+namespace UXDivers.Gorilla.Platform
+{
+	internal enum SdkUsage
+	{
+		Unknown,
+		Player,
+		PlayerModified,
+		Store,
+		Sdk,
+	}
+}
