@@ -11,7 +11,8 @@ namespace BeldeZo.Pages
 	{
 		protected int NavigationDepth;
 		protected Thread BackgroundThread;
-		public bool HasSearchableContent { get; set; }
+		bool hasSearchableContent;
+		public bool HasSearchableContent { get { return hasSearchableContent; } set { hasSearchableContent = value; OnPropertyChanged(); } }
 		public bool SearchButtonVisibility { get { return HasSearchableContent && !IsBusy; } }
 
 		protected Image PageIcon { get { return pageIcon; } }
@@ -45,7 +46,7 @@ namespace BeldeZo.Pages
 			{
 				if (BackgroundThread != null)
 				{
-					BackgroundThread.Abort();
+					try { BackgroundThread.Abort(); } catch (PlatformNotSupportedException) { }
 				}
 				BindingContext = null;
 				Content = null;

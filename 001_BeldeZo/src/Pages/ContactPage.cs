@@ -110,8 +110,7 @@ namespace BeldeZo.Pages
 					case Device.Android:
 						Device.OpenUri (new Uri (string.Format("geo:0,0?q={0}", WebUtility.UrlEncode(SelectedItem.Content))));
 						break;
-					case Device.Windows:
-					case Device.WinPhone:
+					case Device.UWP:
 						Device.OpenUri (new Uri(string.Format("bingmaps:?where={0}", Uri.EscapeDataString(SelectedItem.Content))));
 						break;
 					}	

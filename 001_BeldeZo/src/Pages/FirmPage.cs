@@ -105,7 +105,6 @@ namespace BeldeZo.Pages
 				company.Certificates = company.Certificates.Replace(",",", ");
 				company.ExportingCountries = company.ExportingCountries.Replace(",", ", ");
 				company.ImportingCountries = company.ImportingCountries.Replace(",", ", ");
-				company.ImportingCountries = company.ImportingCountries.Replace(",", ", ");
 			}
 			
 			if (company == null)

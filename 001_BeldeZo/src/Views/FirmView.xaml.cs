@@ -50,6 +50,30 @@ namespace BeldeZo.Views
 			BindingContext = this;
             FirmAuth = new ObservableCollection<FirmAuth>();
 			InitializeComponent();
+			AuthListView.ItemTemplate = new DataTemplate(CreateAuthItemCell);
+		}
+
+		private System.IO.Stream ImageStream()
+		{
+			return new System.IO.MemoryStream(Firm.Banner);
+		}
+
+		private static ViewCell CreateAuthItemCell()
+		{
+			var stack = new StackLayout();
+			stack.SetDynamicResource(VisualElement.StyleProperty, "Style_Stack_Child");
+			stack.Margin = new Thickness(1);
+
+			var label = new Label();
+			label.SetBinding(Label.TextProperty, "Content");
+			label.SetDynamicResource(VisualElement.StyleProperty, "Style_Label_Item");
+			label.HorizontalOptions = LayoutOptions.Center;
+			label.HorizontalTextAlignment = TextAlignment.Center;
+			label.Margin = new Thickness(0);
+
+			stack.Children.Add(label);
+
+			return new ViewCell { View = stack };
 		}
 
 		void CheckVisibilities()
@@ -74,8 +98,7 @@ namespace BeldeZo.Views
 				case Device.Android:
 					Device.OpenUri(new Uri("geo:" + 0 + "," + 0 + "?q=" + WebUtility.UrlEncode(firm.Address)));
 					break;
-				case Device.Windows:
-				case Device.WinPhone:
+				case Device.UWP:
 					Device.OpenUri(new Uri(string.Format("bingmaps:?where={0}",Uri.EscapeDataString(firm.Address))));
 					break;
 			}

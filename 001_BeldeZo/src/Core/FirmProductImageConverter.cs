@@ -1,0 +1,6 @@
+namespace BeldeZo.Core
+{
+    public class FirmProductImageConverter : BinaryImageConverter
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace BeldeZo.Data
+{
+    public enum DataState
+    {
+        NotRetrieved,
+        RetrievedFromWebService
+    }
+}

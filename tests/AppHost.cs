@@ -1,0 +1,91 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+	/// <summary>
+	/// Starts part 001 once, as the Android host stand-in starts it (its MainLauncher activity), in a
+	/// scratch folder so that data.db starts empty, with the web API stand-in reached through
+	/// http_proxy as the README's start command does.
+	/// </summary>
+	static class AppHost
+	{
+		public static readonly string Root = FindRoot();
+		static Process api;
+		static int port;
+
+		static readonly Lazy<string> first = new Lazy<string>(() =>
+		{
+			var scratch = Path.Combine(Path.GetTempPath(), "app-tests-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(scratch);
+			Environment.CurrentDirectory = scratch;
+			StartApi();
+			Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + port);
+			Environment.SetEnvironmentVariable("no_proxy", "127.0.0.1,localhost");
+			AppDomain.CurrentDomain.ProcessExit += (s, e) => StopApi();
+			return Android.Host.Start(typeof(BeldeZo.Droid.MainActivity).Assembly);
+		});
+
+		public static string FirstScreen { get { return first.Value; } }
+
+		/// <summary>Runs one screen command (tap N, type N TEXT, back, ...) and returns the screen after it.</summary>
+		public static string Do(string command)
+		{
+			_ = first.Value;
+			return Android.Host.Execute(command);
+		}
+
+		/// <summary>Taps the first line of the screen that contains the text.</summary>
+		public static string Tap(string screen, string text)
+		{
+			return Do("tap " + Line(screen, text));
+		}
+
+		public static int Line(string screen, string text)
+		{
+			var line = screen.Split('\n').First(l => l.Contains(text));
+			return int.Parse(line.Substring(0, 4).Trim());
+		}
+
+		public static string LastUri { get { return Android.Host.OpenedUris.Last(); } }
+
+		/// <summary>Starts the API stand-in, on the port it had before if it ran already.</summary>
+		public static void StartApi()
+		{
+			var info = new ProcessStartInfo("node", Path.Combine(Root, "stubs", "api-server", "server.js") + " " + port)
+			{
+				RedirectStandardOutput = true,
+				UseShellExecute = false
+			};
+			api = Process.Start(info);
+			var match = Regex.Match(api.StandardOutput.ReadLine() ?? "", @"listening on 127\.0\.0\.1:(\d+)");
+			Assert.True(match.Success, "the API stand-in did not start");
+			port = int.Parse(match.Groups[1].Value);
+			var output = api.StandardOutput;
+			System.Threading.Tasks.Task.Run(() => output.ReadToEnd());
+		}
+
+		public static void StopApi()
+		{
+			if (api != null && !api.HasExited)
+			{
+				api.Kill();
+				api.WaitForExit();
+			}
+		}
+
+		static string FindRoot()
+		{
+			var dir = new DirectoryInfo(AppContext.BaseDirectory);
+			while (!File.Exists(Path.Combine(dir.FullName, "All.sln")))
+				dir = dir.Parent;
+			return dir.FullName;
+		}
+	}
+}
