@@ -599,14 +599,14 @@ namespace UXDivers.Gorilla
 					{
 						// With no selection nothing happens, though CanConnectDisconnect normally
 						// keeps the button disabled in that case.
-						Coordinator.Instance.Connect(SelectedServer.Address);
+						Coordinator.Instance.Connect(SelectedServer.Address, true);
 					}
 				}
 				else
 				{
 					// Fixed Mode
 					var address = new Uri(string.Format("http://{0}", ServerAddress));
-					Coordinator.Instance.Connect(address);
+					Coordinator.Instance.Connect(address, true);
 				}
 			}
 			else
@@ -618,7 +618,7 @@ namespace UXDivers.Gorilla
 					// OnStatusChanged stops it on reaching Connected.
 					StartDiscoveryService();
 				}
-				Coordinator.Instance.Disconnect();
+				Coordinator.Instance.Disconnect(true);
 			}
 		}
 

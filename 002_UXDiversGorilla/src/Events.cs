@@ -6,7 +6,6 @@
  * and cannot change afterwards.
  */
 using System;
-using UXDivers.Gorilla.Common;
 
 namespace UXDivers.Gorilla
 {

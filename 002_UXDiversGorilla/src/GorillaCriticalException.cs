@@ -25,3 +25,17 @@ namespace UXDivers.Gorilla
 		}
 	}
 }
+
+namespace UXDivers.Gorilla
+{
+	static class ExceptionExtensions
+	{
+		/// <summary>
+		/// Lets callers write ex.ElevateIfCritical().
+		/// </summary>
+		public static void ElevateIfCritical(this Exception ex)
+		{
+			GorillaCriticalException.ElevateIfCritical(ex);
+		}
+	}
+}

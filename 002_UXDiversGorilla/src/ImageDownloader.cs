@@ -7,7 +7,6 @@
  */
 using System;
 using Xamarin.Forms;
-using UXDivers.Gorilla.Common;
 using System.ComponentModel;
 
 namespace UXDivers.Gorilla

@@ -213,7 +213,10 @@ namespace Android
 			var page = VisiblePage(Application, true);
 			if (page == null)
 				return "(no page)\n";
-			text.Append("== ").Append(page.GetType().Name);
+			text.Append("== ");
+			for (var outer = page.Parent as NavigationPage; outer != null; outer = outer.Parent as NavigationPage)
+				text.Append(outer.GetType().Name).Append(" > ");
+			text.Append(page.GetType().Name);
 			if (!string.IsNullOrEmpty(page.Title))
 				text.Append(" \"").Append(page.Title).Append('"');
 			text.Append('\n');
@@ -247,7 +250,7 @@ namespace Android
 					Line(text, depth, "label: " + (label.FormattedText?.ToString() ?? label.Text), Tapper(label));
 					return;
 				case Button button:
-					Line(text, depth, "button: " + button.Text, () => ((IButtonController)button).SendClicked());
+					Line(text, depth, "button: " + button.Text + (button.IsEnabled ? "" : " (disabled)"), () => ((IButtonController)button).SendClicked());
 					return;
 				case SearchBar search:
 					Line(text, depth, "search: " + search.Text, null, value => search.Text = value);

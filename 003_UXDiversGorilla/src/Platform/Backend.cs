@@ -8,7 +8,7 @@ using Newtonsoft.Json;
 using System.Net.Sockets;
 using Quobject.SocketIoClientDotNet.Client;
 
-
+[assembly: Dependency(typeof(UXDivers.Gorilla.Platform.Backend))]
 namespace UXDivers.Gorilla.Platform
 {
 	class Backend: IBackend
@@ -24,7 +24,7 @@ namespace UXDivers.Gorilla.Platform
 
 		public Backend()
 		{
-			_status = BackendStatus.Offline;
+			_status = BackendStatus.Disconnected;
 		}
 
 		public void Connect(Uri serverAddress, bool userRequested)
@@ -42,12 +42,12 @@ namespace UXDivers.Gorilla.Platform
 
 			_socket = Quobject.SocketIoClientDotNet.Client.IO.Socket (serverAddress, opts);
 
-			ChangeStatus (BackendStatus.Connecting, userRequested);
+			ChangeStatus (BackendStatus.Polling, userRequested);
 
 			_socket.On (Quobject.SocketIoClientDotNet.Client.Socket.EVENT_CONNECT, () => {
 				_serverAddress = serverAddress;
 				_lastConnectWasUserRequested = userRequested;
-				ChangeStatus (BackendStatus.Connected, userRequested);
+				ChangeStatus (BackendStatus.Handshake, userRequested);
 			});
 
 			_socket.On (Quobject.SocketIoClientDotNet.Client.Socket.EVENT_ERROR, (data) => {
@@ -172,7 +172,7 @@ namespace UXDivers.Gorilla.Platform
 			} catch (Exception ex) {
 				Logger.LogError (ex, "Closing socket");
 			}
-			ChangeStatus (BackendStatus.Offline, userRequested);
+			ChangeStatus (BackendStatus.Disconnected, userRequested);
 		}
 
 		void OnProvideInformationMessage (object data)
@@ -249,7 +249,7 @@ namespace UXDivers.Gorilla.Platform
 
 		void OnConnectionReady (object data)
 		{
-			ChangeStatus(BackendStatus.Ready, _lastConnectWasUserRequested);
+			ChangeStatus(BackendStatus.Connected, _lastConnectWasUserRequested);
 		}
 
 		public async Task<TData> Get<TData>(string path)

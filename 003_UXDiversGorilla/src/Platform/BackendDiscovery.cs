@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Threading.Tasks;
@@ -7,6 +8,7 @@ using System.Text;
 using Newtonsoft.Json;
 using Xamarin.Forms;
 
+[assembly: Dependency(typeof(UXDivers.Gorilla.Platform.BackendDiscovery))]
 namespace UXDivers.Gorilla.Platform
 {
 	class BackendDiscovery: IBackendDiscovery
@@ -129,8 +131,10 @@ namespace UXDivers.Gorilla.Platform
 
 			// See if we know this server already
 			if (!IsServerKnown (data.Name, address)) {
+				var server = new ServerDiscoveredEventArgs (data.Name, address);
+				_serverList = _serverList.Concat (new[] { server.Server }).ToArray ();
 				if (NewServerDiscovered != null) {
-					NewServerDiscovered(this, new ServerDiscoveredEventArgs(data.Name, address));
+					NewServerDiscovered(this, server);
 				}
 			}
 		}

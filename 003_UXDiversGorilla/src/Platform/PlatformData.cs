@@ -2,9 +2,9 @@ using System;
 using Xamarin.Forms;
 using Android.App;
 using Android.Content;
-using Java.Net;
 using Android.Views;
 
+[assembly: Dependency(typeof(UXDivers.Gorilla.Platform.PlatformData))]
 namespace UXDivers.Gorilla.Platform
 {
 	class PlatformData: IHostDevice
@@ -90,34 +90,34 @@ namespace UXDivers.Gorilla.Platform
 				var dpi = (int)(Context.Resources.DisplayMetrics.Density * 160f); // Int is always better than float for comparission
 
 				if (dpi < 160) {
-					return HostResolution.LDPI;
+					return HostResolution.Low;
 				} else if (dpi < 240) {
-					return HostResolution.MDPI;
+					return HostResolution.Mid;
 				} else if (dpi < 320) {
-					return HostResolution.HDPI;
+					return HostResolution.High;
 				} else if (dpi < 480) {
-					return HostResolution.XHDPI;
+					return HostResolution.XHigh;
 				} else if (dpi < 640) {
-					return HostResolution.XXHDPI;
+					return HostResolution.XxHigh;
 				}
-				return HostResolution.XXXHDPI;
+				return HostResolution.XxxHigh;
 			}
 		}
 
 		public static string PlatformScreenType {
 			get {
 				switch (ScreenResolution) {
-					case HostResolution.LDPI:
+					case HostResolution.Low:
 						return "ldpi";
-					case HostResolution.MDPI:
+					case HostResolution.Mid:
 						return "mdpi";
-					case HostResolution.HDPI:
+					case HostResolution.High:
 						return "hdpi";
-					case HostResolution.XHDPI:
+					case HostResolution.XHigh:
 						return "xhdpi";
-					case HostResolution.XXHDPI:
+					case HostResolution.XxHigh:
 						return "xxhdpi";
-					case HostResolution.XXXHDPI:
+					case HostResolution.XxxHigh:
 						return "xxxhdpi";
 					default:
 						return "mdpi";

@@ -1,5 +1,6 @@
 using Android.OS;
 
+[assembly: Xamarin.Forms.Dependency(typeof(UXDivers.Gorilla.Platform.UIThreadHelper))]
 namespace UXDivers.Gorilla.Platform
 {
 	public class UIThreadHelper : IUIThreadHelper

@@ -3,6 +3,7 @@ using Xamarin.Forms;
 using System.Reflection;
 using System.Linq;
 
+[assembly: Dependency(typeof(UXDivers.Gorilla.Platform.XamlLoader))]
 namespace UXDivers.Gorilla.Platform
 {
 	public class XamlLoader : IXamlLoader
@@ -17,7 +18,7 @@ namespace UXDivers.Gorilla.Platform
 			// on Droid, there are 2 extension methods, dunno why
 			// ie: try to select the right one
 			var genericMethod = typeof (Xamarin.Forms.Xaml.Extensions).GetMethods (BindingFlags.Static | BindingFlags.NonPublic)
-				.FirstOrDefault();
+				.FirstOrDefault(m => m.GetParameters ().Length == 2);
 
 			if (genericMethod == null) {
 				genericMethod = typeof(Xamarin.Forms.Xaml.Extensions).GetMethods (BindingFlags.Static | BindingFlags.Public)

@@ -1,0 +1,21 @@
+namespace UXDivers.Gorilla
+{
+	/// <summary>
+	/// The protocol version that the player reports to the server.
+	/// </summary>
+	public static class SdkProtocolSupport
+	{
+		public const string SdkVersion = "0.9.1.2";
+	}
+
+	/// <summary>
+	/// Discovery messages: the request the player broadcasts, and the backend port that a reply
+	/// gives when it names none.
+	/// </summary>
+	public static class NetworkMessages
+	{
+		public const string DiscoveryRequest = "xaml-preview-discovery-request";
+
+		public const int BackendPort = 9014;
+	}
+}
