@@ -109,7 +109,8 @@ namespace UXDivers.Gorilla.Platform
 		{
 			var wex = GetWebException (ex);
 			return wex != null &&
-			wex.Status == WebExceptionStatus.ConnectFailure;
+			wex.Status == WebExceptionStatus.ConnectFailure
+				|| HasSocketError (ex, SocketError.ConnectionRefused);
 		}
 
 		private bool IsResolutionError (Exception ex)
@@ -117,7 +118,21 @@ namespace UXDivers.Gorilla.Platform
 			var wex = GetWebException (ex);
 			return wex != null &&
 			(wex.Status == WebExceptionStatus.NameResolutionFailure ||
-				wex.Status == WebExceptionStatus.ReceiveFailure);
+				wex.Status == WebExceptionStatus.ReceiveFailure)
+				|| HasSocketError (ex, SocketError.HostNotFound, SocketError.TryAgain, SocketError.NoData);
+		}
+
+		// The socket client reports connection failures as HttpRequestException over a
+		// SocketException where the runtime's HTTP stack is HttpClient.
+		static bool HasSocketError (Exception ex, params SocketError[] errors)
+		{
+			for (; ex != null; ex = ex.InnerException) {
+				var sex = ex as SocketException;
+				if (sex != null) {
+					return Array.IndexOf (errors, sex.SocketErrorCode) >= 0;
+				}
+			}
+			return false;
 		}
 
 		private WebException GetWebException (Exception ex)

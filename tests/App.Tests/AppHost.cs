@@ -7,7 +7,7 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-namespace Tests
+namespace App.Tests
 {
 	/// <summary>
 	/// Starts part 001 once, as the Android host stand-in starts it (its MainLauncher activity), in a

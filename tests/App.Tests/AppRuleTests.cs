@@ -8,7 +8,7 @@ using BeldeZo.IO;
 using Xamarin.Forms;
 using Xunit;
 
-namespace Tests
+namespace App.Tests
 {
 	/// <summary>The rules that part 001's jobs rest on: the data layer, the unit scheme and the helpers.</summary>
 	public class AppRuleTests

@@ -1,6 +1,6 @@
 using Xunit;
 
-namespace Tests
+namespace App.Tests
 {
 	public class AppStartTests
 	{

@@ -3,7 +3,7 @@ using BeldeZo.Data;
 using BeldeZo.IO;
 using Xunit;
 
-namespace Tests
+namespace App.Tests
 {
 	/// <summary>Part 001's jobs, driven through the host stand-in's screen against the API stand-in.</summary>
 	public class AppJobTests

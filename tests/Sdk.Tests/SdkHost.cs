@@ -1,0 +1,160 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Sdk.Tests
+{
+	/// <summary>
+	/// Starts the SDK's example once under the Android host stand-in, connected (PREVIEW_SERVER) to a
+	/// preview server stand-in that serves a scratch folder of XAML.
+	/// </summary>
+	static class SdkHost
+	{
+		public static readonly string Folder = Path.Combine(Path.GetTempPath(), "preview-tests-" + Guid.NewGuid().ToString("N"));
+		public static readonly PreviewServer Server;
+
+		static SdkHost()
+		{
+			Directory.CreateDirectory(Folder);
+			Write("Hello.xaml", Page("<Label Text=\"Hello from XAML\" /><Label Text=\"{Binding Name}\" />"));
+			Write("Hello.json", "{\"bindingContext\": {\"Name\": \"Ada\"}}");
+			Server = new PreviewServer(Folder);
+			Environment.SetEnvironmentVariable("PREVIEW_SERVER", Server.Address);
+		}
+
+		static readonly Lazy<string> first = new Lazy<string>(() => Android.Host.Start(typeof(Preview.MainActivity).Assembly));
+
+		public static string FirstScreen { get { return first.Value; } }
+
+		public static string Page(string content, string root = "ContentPage")
+		{
+			return "<?xml version=\"1.0\" encoding=\"utf-8\" ?>\n<" + root + " xmlns=\"http://xamarin.com/schemas/2014/forms\" " +
+				"xmlns:x=\"http://schemas.microsoft.com/winfx/2009/xaml\" xmlns:g=\"clr-namespace:UXDivers.Gorilla;assembly=UXDivers.Gorilla\">\n" +
+				"<StackLayout>" + content + "</StackLayout>\n</" + root + ">\n";
+		}
+
+		/// <summary>Saves a file in the previewed folder, as an editor does.</summary>
+		public static void Write(string name, string text)
+		{
+			File.WriteAllText(Path.Combine(Folder, name), text);
+		}
+
+		public static string Do(string command)
+		{
+			_ = first.Value;
+			return Android.Host.Execute(command);
+		}
+
+		/// <summary>Reprints the screen until it satisfies the condition (15 s at most).</summary>
+		public static string WaitFor(Func<string, bool> condition)
+		{
+			var screen = Do("");
+			for (var deadline = DateTime.UtcNow.AddSeconds(15); !condition(screen) && DateTime.UtcNow < deadline; screen = Do(""))
+				Thread.Sleep(200);
+			Assert.True(condition(screen), "the screen never got there:\n" + screen);
+			return screen;
+		}
+
+		public static string WaitFor(string text)
+		{
+			return WaitFor(s => s.Contains(text));
+		}
+
+		public static int Line(string screen, string text)
+		{
+			var line = screen.Split('\n').First(l => l.Contains(text));
+			return int.Parse(line.Substring(0, 4).Trim());
+		}
+
+		public static string Tap(string screen, string text)
+		{
+			return Do("tap " + Line(screen, text));
+		}
+
+		public static int FreePort()
+		{
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			return port;
+		}
+
+		static string root;
+
+		public static string Root
+		{
+			get
+			{
+				if (root == null)
+				{
+					var dir = new DirectoryInfo(AppContext.BaseDirectory);
+					while (!File.Exists(Path.Combine(dir.FullName, "All.sln")))
+						dir = dir.Parent;
+					root = dir.FullName;
+				}
+				return root;
+			}
+		}
+	}
+
+	/// <summary>A preview server stand-in process on a free port of this machine, its output kept.</summary>
+	class PreviewServer : IDisposable
+	{
+		readonly Process process;
+		readonly List<string> output = new List<string>();
+
+		public PreviewServer(string folder, string options = "")
+		{
+			Port = SdkHost.FreePort();
+			var info = new ProcessStartInfo("node", string.Format("\"{0}\" \"{1}\" --port {2} --discovery-port 0 {3}",
+				Path.Combine(SdkHost.Root, "stubs", "preview-server", "server.js"), folder, Port, options))
+			{
+				RedirectStandardOutput = true,
+				UseShellExecute = false
+			};
+			process = Process.Start(info);
+			process.OutputDataReceived += (s, e) => { if (e.Data != null) lock (output) output.Add(e.Data); };
+			process.BeginOutputReadLine();
+			AppDomain.CurrentDomain.ProcessExit += (s, e) => Dispose();
+			WaitForOutput("listening on port");
+		}
+
+		public int Port { get; private set; }
+
+		public string Address { get { return "http://127.0.0.1:" + Port; } }
+
+		public string Authority { get { return "127.0.0.1:" + Port; } }
+
+		/// <summary>Waits for a line of the server's output that contains the text, and returns it.</summary>
+		public string WaitForOutput(string text)
+		{
+			for (var deadline = DateTime.UtcNow.AddSeconds(15); DateTime.UtcNow < deadline; Thread.Sleep(100))
+			{
+				lock (output)
+				{
+					var line = output.FirstOrDefault(l => l.Contains(text));
+					if (line != null)
+						return line;
+				}
+			}
+			lock (output)
+				Assert.Fail("the preview server never printed '" + text + "':\n" + string.Join("\n", output));
+			return null;
+		}
+
+		public void Dispose()
+		{
+			if (!process.HasExited)
+				process.Kill();
+		}
+	}
+}
