@@ -12,9 +12,9 @@ namespace App.Tests
 		{
 			_ = AppHost.FirstScreen;
 			var screen = AppHost.Do("");
-			for (int i = 0; i < 5 && !screen.StartsWith("== MainPage"); i++)
+			for (int i = 0; i < 5 && !screen.StartsWith("== NavigationPage > MainPage"); i++)
 				screen = AppHost.Do("back");
-			Assert.StartsWith("== MainPage", screen);
+			Assert.StartsWith("== NavigationPage > MainPage", screen);
 			return screen;
 		}
 
@@ -66,7 +66,7 @@ namespace App.Tests
 			Assert.Contains("list:", screen);
 			AppHost.Tap(screen, "Faaliyet Raporu");
 			Assert.Equal("https://example.org/rapor.pdf", AppHost.LastUri);
-			Assert.StartsWith("== MainPage", AppHost.Tap(AppHost.Do(""), "image: back.png"));
+			Assert.StartsWith("== NavigationPage > MainPage", AppHost.Tap(AppHost.Do(""), "image: back.png"));
 		}
 
 		[Fact]
@@ -141,7 +141,7 @@ namespace App.Tests
 			Assert.Equal("== ImagePage\n  1   image: stream (93 bytes)\n", image);
 			Assert.StartsWith("== FirmDetailPage", AppHost.Do("tap 1"));
 			Assert.StartsWith("== FirmPage", AppHost.Do("back"));
-			Assert.StartsWith("== MainPage", AppHost.Do("back"));
+			Assert.StartsWith("== NavigationPage > MainPage", AppHost.Do("back"));
 
 			var plain = AppHost.Tap(Open("Firmalar"), "Ege Gıda");
 			Assert.Contains("Firma görseli bulunmuyor.", plain);
@@ -190,7 +190,7 @@ namespace App.Tests
 			screen = AppHost.Do("back");
 			Assert.StartsWith("== NewsPage", screen);
 			Assert.Contains("search_icon.png", screen);
-			Assert.StartsWith("== MainPage", AppHost.Do("back"));
+			Assert.StartsWith("== NavigationPage > MainPage", AppHost.Do("back"));
 		}
 	}
 }

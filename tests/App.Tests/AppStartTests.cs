@@ -9,7 +9,7 @@ namespace App.Tests
 		{
 			var screen = AppHost.FirstScreen;
 
-			Assert.StartsWith("== MainPage", screen);
+			Assert.StartsWith("== NavigationPage > MainPage", screen);
 			Assert.Matches(@"\n  2   image: (headline\.png|stream \(\d+ bytes\))\n", screen);
 			foreach (var item in new[] { "Kurumsal", "Haberler", "Birimler", "Tesisler", "Firmalar", "Bize Ulaşın", "Facebook", "Twitter" })
 				Assert.Contains("button: " + item, screen);

@@ -105,7 +105,7 @@ namespace UXDivers.Gorilla.Platform
 
 		async Task Discover(int port)
 		{
-			var udpClient = new System.Net.Sockets.UdpClient () {
+			using var udpClient = new System.Net.Sockets.UdpClient () {
 				EnableBroadcast = true,
 				ExclusiveAddressUse = false,
 				Ttl = 1
@@ -118,13 +118,18 @@ namespace UXDivers.Gorilla.Platform
 			var packetToSend = Encoding.UTF8.GetBytes (NetworkMessages.DiscoveryRequest);
 			udpClient.Send (packetToSend, packetToSend.Length, new IPEndPoint (IPAddress.Broadcast, port));
 
-			var receiveTask = udpClient.ReceiveAsync ();
-			if (await Task.WhenAny (receiveTask, Task.Delay (ResponseWaitIntervarl)) != receiveTask) {
-				return;
-			}
+			UdpReceiveResult reply;
+			string discoveredString;
+			do {
+				// The broadcast reaches this socket too: the request itself is skipped.
+				var receiveTask = udpClient.ReceiveAsync ();
+				if (await Task.WhenAny (receiveTask, Task.Delay (ResponseWaitIntervarl)) != receiveTask) {
+					return;
+				}
 
-			var reply = receiveTask.Result;
-			var discoveredString = Encoding.UTF8.GetString (reply.Buffer);
+				reply = receiveTask.Result;
+				discoveredString = Encoding.UTF8.GetString (reply.Buffer);
+			} while (discoveredString == NetworkMessages.DiscoveryRequest);
 
 			var data = JsonConvert.DeserializeAnonymousType (discoveredString, new { Name = "", Port = NetworkMessages.BackendPort });
 			var address = new Uri ("http://" + reply.RemoteEndPoint.Address + ":" + ((uint)data.Port));
