@@ -88,6 +88,48 @@ namespace Xamarin.Forms
 		}
 	}
 
+	/// <summary>The app's own files (Forms' image cache): a folder under the temporary folder.</summary>
+	class HostStorage : IIsolatedStorageFile
+	{
+		static readonly string root = Path.Combine(Path.GetTempPath(), "android-host-storage");
+
+		static string Full(string path)
+		{
+			return Path.Combine(root, path);
+		}
+
+		public Task CreateDirectoryAsync(string path)
+		{
+			Directory.CreateDirectory(Full(path));
+			return Task.CompletedTask;
+		}
+
+		public Task<bool> GetDirectoryExistsAsync(string path)
+		{
+			return Task.FromResult(Directory.Exists(Full(path)));
+		}
+
+		public Task<bool> GetFileExistsAsync(string path)
+		{
+			return Task.FromResult(File.Exists(Full(path)));
+		}
+
+		public Task<DateTimeOffset> GetLastWriteTimeAsync(string path)
+		{
+			return Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(Full(path))));
+		}
+
+		public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access)
+		{
+			return OpenFileAsync(path, mode, access, FileShare.Read);
+		}
+
+		public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share)
+		{
+			return Task.FromResult<Stream>(new FileStream(Full(path), mode, access, share));
+		}
+	}
+
 	class HostPlatformServices : IPlatformServices
 	{
 		static readonly System.Net.Http.HttpClient http = new System.Net.Http.HttpClient();
@@ -148,7 +190,7 @@ namespace Xamarin.Forms
 
 		public IIsolatedStorageFile GetUserStoreForApplication()
 		{
-			throw new NotSupportedException("The host keeps no isolated storage.");
+			return new HostStorage();
 		}
 
 		public void OpenUriAction(Uri uri)

@@ -24,6 +24,7 @@ namespace Android
 		static readonly List<Action<string>> typeActions = new List<Action<string>>();
 		static Thread uiThread;
 		static Action rowTap;
+		static readonly System.Net.Http.HttpClient http = new System.Net.Http.HttpClient { Timeout = TimeSpan.FromSeconds(5) };
 		static Xamarin.Forms.Platform.Android.FormsAppCompatActivity shown;
 
 		/// <summary>Every URI that the app asked the device to open, oldest first.</summary>
@@ -339,7 +340,15 @@ namespace Android
 				case FileImageSource file:
 					return file.File;
 				case UriImageSource uri:
-					return uri.Uri?.ToString();
+					try
+					{
+						var bytes = http.GetByteArrayAsync(uri.Uri).Result;
+						return uri.Uri + " (" + bytes.Length + " bytes)";
+					}
+					catch (Exception ex)
+					{
+						return uri.Uri + " (unreadable: " + ex.GetBaseException().Message + ")";
+					}
 				case StreamImageSource stream:
 					try
 					{
