@@ -27,7 +27,11 @@ namespace Sdk.Tests
 			Write("Hello.xaml", Page("<Label Text=\"Hello from XAML\" /><Label Text=\"{Binding Name}\" />"));
 			Write("Hello.json", "{\"bindingContext\": {\"Name\": \"Ada\"}}");
 			Server = new PreviewServer(Folder);
-			Environment.SetEnvironmentVariable("PREVIEW_SERVER", Server.Address);
+			// In .ci/run's network namespaces the example looks for the server named there instead.
+			if (Environment.GetEnvironmentVariable("PREVIEW_DISCOVERY_NAME") == null)
+				Environment.SetEnvironmentVariable("PREVIEW_SERVER", Server.Address);
+			else
+				Environment.SetEnvironmentVariable("PREVIEW_SERVER_NAME", Environment.GetEnvironmentVariable("PREVIEW_DISCOVERY_NAME"));
 		}
 
 		static readonly Lazy<string> first = new Lazy<string>(() => Android.Host.Start(typeof(Preview.MainActivity).Assembly));
