@@ -37,14 +37,11 @@ namespace UXDivers.Gorilla
 		public CommunicationStatusChangedEventArgs(Uri serverAddress, BackendStatusChangedEventArgs change)
 		{
 			ServerAddress = serverAddress;
-			OldStatus = change.OldStatus;
 			NewStatus = change.NewStatus;
 			UserRequested = change.UserRequested;
 		}
 
 		public Uri ServerAddress { get; private set; }
-
-		public BackendStatus OldStatus { get; private set; }
 
 		public BackendStatus NewStatus { get; private set; }
 

@@ -16,8 +16,6 @@ namespace Xamarin.Forms
 {
 	public static class Forms
 	{
-		public static bool IsInitialized { get; private set; }
-
 		public static void Init(Android.Content.Context activity, Android.OS.Bundle bundle)
 		{
 			LoadReferences(activity.GetType().Assembly);
@@ -25,7 +23,6 @@ namespace Xamarin.Forms
 			Device.Info = new HostDeviceInfo(activity.Resources.DisplayMetrics.Density);
 			Device.SetIdiom(TargetIdiom.Phone);
 			DependencyService.Register<ISystemResourcesProvider, HostSystemResources>();
-			IsInitialized = true;
 		}
 
 		/// <summary>
