@@ -184,17 +184,20 @@ namespace Android
 		/// <summary>Waits until the UI thread and the pool are idle and the shown page is not busy, then prints it.</summary>
 		public static string Settle()
 		{
+			Func<bool> busy = () =>
+			{
+				bool result = true;
+				Invoke(() => result = VisiblePage(Application, true)?.IsBusy == true);
+				return result;
+			};
 			var deadline = DateTime.UtcNow.AddSeconds(20);
 			Thread.Sleep(150);
 			while (!Finished && DateTime.UtcNow < deadline)
 			{
-				bool busy = true;
-				Invoke(() => busy = VisiblePage(Application, true)?.IsBusy == true);
-				if (!busy && queue.Count == 0 && ThreadPool.PendingWorkItemCount == 0)
+				if (!busy() && queue.Count == 0 && ThreadPool.PendingWorkItemCount == 0)
 				{
 					Thread.Sleep(100);
-					Invoke(() => busy = VisiblePage(Application, true)?.IsBusy == true);
-					if (!busy)
+					if (!busy())
 						break;
 				}
 				Thread.Sleep(50);
