@@ -612,10 +612,11 @@ namespace UXDivers.Gorilla
 			else
 			{
 				// Disconnect
-				if (Coordinator.Instance.CommunicationStatus == BackendStatus.Connected)
+				if (Coordinator.Instance.CommunicationStatus == BackendStatus.Connected && _discoveryService != null)
 				{
 					// Discovery is restarted here only when fully connected, because
-					// OnStatusChanged stops it on reaching Connected.
+					// OnStatusChanged stops it on reaching Connected, and only when it was
+					// fetched, as a fixed server never needs it.
 					StartDiscoveryService();
 				}
 				Coordinator.Instance.Disconnect(true);

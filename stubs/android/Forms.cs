@@ -3,11 +3,14 @@
  * activity that loads an Application. No renderer is rebuilt; Host shows the pages as text.
  */
 using System;
+using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
+using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Forms.Internals;
@@ -23,6 +26,7 @@ namespace Xamarin.Forms
 			Device.Info = new HostDeviceInfo(activity.Resources.DisplayMetrics.Density);
 			Device.SetIdiom(TargetIdiom.Phone);
 			DependencyService.Register<ISystemResourcesProvider, HostSystemResources>();
+			DependencyService.Register<IDeserializer, HostDeserializer>();
 		}
 
 		/// <summary>
@@ -51,6 +55,31 @@ namespace Xamarin.Forms
 		public IResourceDictionary GetSystemResources()
 		{
 			return new ResourceDictionary();
+		}
+	}
+
+	/// <summary>
+	/// Application.Properties, kept in the app's own folder (where part 001 keeps data.db): each
+	/// value stored with its type and its type's invariant text.
+	/// </summary>
+	class HostDeserializer : IDeserializer
+	{
+		static string FileName { get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "properties.json"); } }
+
+		public Task<IDictionary<string, object>> DeserializePropertiesAsync()
+		{
+			IDictionary<string, object> properties = new Dictionary<string, object>();
+			if (File.Exists(FileName))
+				foreach (var stored in JsonSerializer.Deserialize<Dictionary<string, string[]>>(File.ReadAllText(FileName)))
+					properties[stored.Key] = TypeDescriptor.GetConverter(Type.GetType(stored.Value[0])).ConvertFromInvariantString(stored.Value[1]);
+			return Task.FromResult(properties);
+		}
+
+		public Task SerializePropertiesAsync(IDictionary<string, object> properties)
+		{
+			File.WriteAllText(FileName, JsonSerializer.Serialize(properties.Where(p => p.Value != null).ToDictionary(p => p.Key,
+				p => new[] { p.Value.GetType().AssemblyQualifiedName, TypeDescriptor.GetConverter(p.Value).ConvertToInvariantString(p.Value) })));
+			return Task.CompletedTask;
 		}
 	}
 

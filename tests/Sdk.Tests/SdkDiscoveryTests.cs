@@ -5,8 +5,8 @@ namespace Sdk.Tests
 {
 	/// <summary>
 	/// Runs only where .ci/run made the network namespaces that discovery broadcasts in: there the
-	/// test process is the player, and a preview server named PREVIEW_DISCOVERY_NAME serves a page
-	/// that shows "Found by discovery".
+	/// test process is the player, a preview server named PREVIEW_DISCOVERY_NAME serves a page
+	/// that shows "Found by discovery", and a second one, named "other", answers beside it.
 	/// </summary>
 	public sealed class DiscoveryFactAttribute : FactAttribute
 	{
@@ -30,7 +30,7 @@ namespace Sdk.Tests
 			SdkHost.Do("sleep");
 			SdkHost.WaitFor("== ConnectPage");
 			SdkHost.Do("resume");
-			var screen = SdkHost.WaitFor("row: " + name + " (");
+			var screen = SdkHost.WaitFor(s => s.Contains("row: " + name + " (") && s.Contains("row: other ("));
 			Assert.Contains("button: Connect (disabled)", screen);
 			screen = SdkHost.Tap(screen, "row: " + name);
 			SdkHost.Tap(screen, "button: Connect");

@@ -24,6 +24,8 @@ namespace Sdk.Tests
 		static SdkHost()
 		{
 			Directory.CreateDirectory(Folder);
+			// The app's own folder (Application.Properties), as a device keeps one for each app.
+			Environment.CurrentDirectory = Directory.CreateDirectory(Folder + "-app").FullName;
 			Write("Hello.xaml", Page("<Label Text=\"Hello from XAML\" /><Label Text=\"{Binding Name}\" />"));
 			Write("Hello.json", "{\"bindingContext\": {\"Name\": \"Ada\"}}");
 			Server = new PreviewServer(Folder);

@@ -1,5 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+using System.Threading;
 using UXDivers.Gorilla;
 using UXDivers.Gorilla.Droid;
 using UXDivers.Gorilla.Platform;
@@ -44,6 +48,46 @@ namespace Sdk.Tests
 
 			Previewed();
 			Assert.Equal(new Uri(Server.Address), Application.Current.Properties["LastConnectedServerAddress"]);
+
+			// Connected by hand to another server before sleep, the next start, with the same
+			// configured server, connects to that one.
+			var folder = Directory.CreateDirectory(SdkHost.Folder + "-other").FullName;
+			File.WriteAllText(Path.Combine(folder, "Other.xaml"), SdkHost.Page("<Label Text=\"From the other server\" />"));
+			using (var other = new PreviewServer(folder, "--name other"))
+			{
+				ConnectTo(other.Authority);
+				SdkHost.WaitFor("label: From the other server");
+				SdkHost.Do("sleep");
+				SdkHost.Do("resume");
+				screen = StartAgain("label: From the other server");
+				Assert.Contains("entry: " + other.Authority, screen);
+				Assert.Contains("label: From the other server", screen);
+				Previewed();
+			}
+		}
+
+		/// <summary>Starts the example again as its own process in the same folder, until it shows the text.</summary>
+		static string StartAgain(string text)
+		{
+			var bin = AppContext.BaseDirectory;
+			var info = new ProcessStartInfo("dotnet", string.Format("\"{0}\" \"{1}\"", Path.Combine(bin, "AndroidHost.dll"), Path.Combine(bin, "Preview.dll")))
+			{
+				RedirectStandardInput = true,
+				RedirectStandardOutput = true,
+				UseShellExecute = false
+			};
+			var output = new StringBuilder();
+			using (var process = Process.Start(info))
+			{
+				process.OutputDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
+				process.BeginOutputReadLine();
+				Func<string> printed = () => { lock (output) return output.ToString(); };
+				for (var deadline = DateTime.UtcNow.AddSeconds(30); !printed().Contains(text) && DateTime.UtcNow < deadline; Thread.Sleep(500))
+					process.StandardInput.WriteLine();
+				process.StandardInput.WriteLine("quit");
+				process.WaitForExit(10000);
+				return printed();
+			}
 		}
 
 		[Fact]
@@ -81,6 +125,17 @@ namespace Sdk.Tests
 			Previewed();
 			var statuses = new List<BackendStatus>();
 			EventHandler<CommunicationStatusChangedEventArgs> record = (s, e) => { lock (statuses) statuses.Add(e.NewStatus); };
+
+			// Connected to a server with nothing to preview, the page's Disconnect button
+			// disconnects and its Connect button connects again.
+			using (var idle = new PreviewServer(Directory.CreateDirectory(SdkHost.Folder + "-empty").FullName))
+			{
+				ConnectTo(idle.Authority);
+				var connected = SdkHost.WaitFor("Waiting for a XAML file to preview.");
+				SdkHost.Tap(connected, "button: Disconnect");
+				SdkHost.Tap(SdkHost.WaitFor("button: Connect"), "button: Connect");
+				SdkHost.WaitFor("Waiting for a XAML file to preview.");
+			}
 
 			var screen = ConnectTo("127.0.0.1:" + SdkHost.FreePort());
 			screen = SdkHost.WaitFor("The connection was refused.");

@@ -105,7 +105,7 @@ namespace UXDivers.Gorilla.Platform
 
 		async Task Discover(int port)
 		{
-			var udpClient = new System.Net.Sockets.UdpClient () {
+			using var udpClient = new System.Net.Sockets.UdpClient () {
 				EnableBroadcast = true,
 				ExclusiveAddressUse = false,
 				Ttl = 1
