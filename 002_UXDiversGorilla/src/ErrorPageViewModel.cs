@@ -1,5 +1,4 @@
 using System;
-using Xamarin.Forms;
 
 namespace UXDivers.Gorilla
 {
@@ -22,10 +21,5 @@ namespace UXDivers.Gorilla
 		public string Message { get; private set; }
 
 		public string Details { get; private set; }
-
-		public ImageSource LogoSad
-		{
-			get { return ImageSource.FromResource(ImageHelper.GetLogoSadResourceForCurrentResolution()); }
-		}
 	}
 }

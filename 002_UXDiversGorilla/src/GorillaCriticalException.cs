@@ -24,10 +24,7 @@ namespace UXDivers.Gorilla
 				});
 		}
 	}
-}
 
-namespace UXDivers.Gorilla
-{
 	static class ExceptionExtensions
 	{
 		/// <summary>

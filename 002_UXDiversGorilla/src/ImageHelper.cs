@@ -26,7 +26,11 @@ namespace UXDivers.Gorilla
 		static string ResourceName(string logo)
 		{
 			var host = DependencyService.Get<IHostDevice>();
-			var resolution = host == null ? HostResolution.Mid : host.PlatformScreenResolution;
+			if (host == null)
+			{
+				throw new GorillaCriticalException(string.Format(SR.PlatformSpecificServiceNotFound, "PlatformData"));
+			}
+			var resolution = host.PlatformScreenResolution;
 			var scale = resolution <= HostResolution.Mid ? 1 : resolution <= HostResolution.XHigh ? 2 : 3;
 			return string.Format("UXDivers.Gorilla.Images.{0}_{1}x.png", logo, scale);
 		}

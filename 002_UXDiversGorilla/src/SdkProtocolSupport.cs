@@ -5,7 +5,7 @@ namespace UXDivers.Gorilla
 	/// </summary>
 	public static class SdkProtocolSupport
 	{
-		public const string SdkVersion = "0.9.1.2";
+		public const string SdkVersion = AssemblyGlobal.VersionBase;
 	}
 
 	/// <summary>

@@ -35,7 +35,7 @@ namespace Android.App
 
 		public void Finish()
 		{
-			Host.Finish(this);
+			Host.Finish();
 		}
 
 		internal void Create(Android.OS.Bundle bundle) { OnCreate(bundle); }

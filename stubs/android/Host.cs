@@ -114,7 +114,7 @@ namespace Android
 			Console.WriteLine("open URI " + uri);
 		}
 
-		internal static void Finish(App.Activity activity)
+		internal static void Finish()
 		{
 			Finished = true;
 			Console.WriteLine("activity finished");

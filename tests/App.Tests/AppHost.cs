@@ -16,7 +16,6 @@ namespace App.Tests
 	/// </summary>
 	static class AppHost
 	{
-		public static readonly string Root = FindRoot();
 		static Process api;
 		static int port;
 
@@ -41,24 +40,12 @@ namespace App.Tests
 			return Android.Host.Execute(command);
 		}
 
-		/// <summary>Taps the first line of the screen that contains the text.</summary>
-		public static string Tap(string screen, string text)
-		{
-			return Do("tap " + Line(screen, text));
-		}
-
-		public static int Line(string screen, string text)
-		{
-			var line = screen.Split('\n').First(l => l.Contains(text));
-			return int.Parse(line.Substring(0, 4).Trim());
-		}
-
 		public static string LastUri { get { return Android.Host.OpenedUris.Last(); } }
 
 		/// <summary>Starts the API stand-in, on the port it had before if it ran already.</summary>
 		public static void StartApi()
 		{
-			var info = new ProcessStartInfo("node", Path.Combine(Root, "stubs", "api-server", "server.js") + " " + port)
+			var info = new ProcessStartInfo("node", Path.Combine(Screen.Root, "stubs", "api-server", "server.js") + " " + port)
 			{
 				RedirectStandardOutput = true,
 				UseShellExecute = false
@@ -78,14 +65,6 @@ namespace App.Tests
 				api.Kill();
 				api.WaitForExit();
 			}
-		}
-
-		static string FindRoot()
-		{
-			var dir = new DirectoryInfo(AppContext.BaseDirectory);
-			while (!File.Exists(Path.Combine(dir.FullName, "All.sln")))
-				dir = dir.Parent;
-			return dir.FullName;
 		}
 	}
 }

@@ -20,7 +20,7 @@ namespace App.Tests
 
 		static string Open(string menu)
 		{
-			return AppHost.Tap(Home(), "button: " + menu);
+			return Screen.Tap(Home(), "button: " + menu);
 		}
 
 		[Fact]
@@ -48,7 +48,7 @@ namespace App.Tests
 			var screen = Home();
 			var image = screen.Split('\n')[2];
 			Assert.Matches(@"image: stream \((78|81) bytes\)", image);
-			AppHost.Tap(screen, "image: stream");
+			Screen.Tap(screen, "image: stream");
 			Assert.Equal(image.Contains("78") ? "https://example.org/manset/1" : "https://example.org/manset/2", AppHost.LastUri);
 		}
 
@@ -58,15 +58,15 @@ namespace App.Tests
 			var screen = Open("Kurumsal");
 			Assert.Matches(@"label: Başkan\n.*row:.*\n.*Başkanın Mesajı\n.*row:.*\n.*Özgeçmiş\n.*label: Kurumsal\n.*row:.*\n.*Misyon ve Vizyon", screen);
 
-			var text = AppHost.Tap(screen, "Başkanın Mesajı");
+			var text = Screen.Tap(screen, "Başkanın Mesajı");
 			Assert.Contains("label: Değerli hemşehrilerimiz, belediyemiz hizmetinizdedir.", text);
 			Assert.DoesNotContain("list:", text);
 
 			screen = AppHost.Do("back");
 			Assert.Contains("list:", screen);
-			AppHost.Tap(screen, "Faaliyet Raporu");
+			Screen.Tap(screen, "Faaliyet Raporu");
 			Assert.Equal("https://example.org/rapor.pdf", AppHost.LastUri);
-			Assert.StartsWith("== NavigationPage > MainPage", AppHost.Tap(AppHost.Do(""), "image: back.png"));
+			Assert.StartsWith("== NavigationPage > MainPage", Screen.Tap(AppHost.Do(""), "image: back.png"));
 		}
 
 		[Fact]
@@ -76,12 +76,12 @@ namespace App.Tests
 			Assert.Contains("label: Yeni park açıldı", screen);
 			Assert.Contains("label: 12.12.2026", screen);
 
-			screen = AppHost.Tap(screen, "image: search_icon.png");
-			screen = AppHost.Do("type " + AppHost.Line(screen, "search:") + " PARK");
+			screen = Screen.Tap(screen, "image: search_icon.png");
+			screen = AppHost.Do("type " + Screen.Line(screen, "search:") + " PARK");
 			Assert.Contains("Yeni park açıldı", screen);
 			Assert.DoesNotContain("Asfalt", screen);
 
-			var detail = AppHost.Tap(screen, "Yeni park açıldı");
+			var detail = Screen.Tap(screen, "Yeni park açıldı");
 			Assert.Contains("image: stream (84 bytes)", detail);
 			Assert.Contains("label: Merkez Mahallesi'ndeki yeni park hizmete girdi.", detail);
 			Assert.DoesNotContain("list:", detail);
@@ -95,8 +95,8 @@ namespace App.Tests
 			Assert.Matches(@"label: Kültür Müdürlüğü\n.*row: \(background #FF00B800\)\n.*Kütüphane\n.*label: Fen İşleri Müdürlüğü\n.*row: \(background #FFFF0000\)\n.*Asfalt Şefliği\n.*row:.*\n.*Şantiye Ekibi\n.*row:.*\n.*Yol Bakım Birimi", screen);
 			Assert.DoesNotContain("Eski Kayıt", screen);
 
-			Assert.Equal(screen, AppHost.Tap(screen, "Şantiye Ekibi"));
-			var detail = AppHost.Tap(screen, "Kütüphane");
+			Assert.Equal(screen, Screen.Tap(screen, "Şantiye Ekibi"));
+			var detail = Screen.Tap(screen, "Kütüphane");
 			Assert.Contains("label: Halk kütüphanesi, hafta içi 09:00-18:00.", detail);
 			Assert.Contains("image: stream (103 bytes)", detail);
 			Assert.Contains("list:", AppHost.Do("back"));
@@ -106,7 +106,7 @@ namespace App.Tests
 		public void FacilitiesShowTheFetchedItem()
 		{
 			var screen = Open("Tesisler");
-			var detail = AppHost.Tap(screen, "Spor Salonu");
+			var detail = Screen.Tap(screen, "Spor Salonu");
 			Assert.Contains("label: Basketbol ve voleybol sahası.", detail);
 			Assert.Contains("image: stream (", detail);
 			Assert.Contains("list:", AppHost.Do("back"));
@@ -116,14 +116,14 @@ namespace App.Tests
 		public void FirmsSearchIgnoringAccentsAndShowTheirCard()
 		{
 			var screen = Open("Firmalar");
-			screen = AppHost.Tap(screen, "image: search_icon.png");
-			int search = AppHost.Line(screen, "search:");
+			screen = Screen.Tap(screen, "image: search_icon.png");
+			int search = Screen.Line(screen, "search:");
 			Assert.Contains("Ege Gıda", AppHost.Do("type " + search + " ÖZ"));
 			screen = AppHost.Do("type " + search + " ozdemir");
 			Assert.Contains("Özdemir Tekstil", screen);
 			Assert.DoesNotContain("Ege Gıda", screen);
 
-			var card = AppHost.Tap(AppHost.Do("type " + search + " tekstil"), "Özdemir Tekstil");
+			var card = Screen.Tap(AppHost.Do("type " + search + " tekstil"), "Özdemir Tekstil");
 			Assert.StartsWith("== FirmDetailPage", card);
 			Assert.Contains("button: 0258 111 22 50", card);
 			Assert.DoesNotContain("Firma görseli bulunmuyor.", card);
@@ -132,9 +132,9 @@ namespace App.Tests
 			Assert.Contains("label: Genel Müdür\\nAyşe Özdemir", card);
 			Assert.DoesNotContain("Yetkili bilgisi bulunmuyor.", card);
 
-			AppHost.Tap(card, "button: Sanayi Cad. No:1");
+			Screen.Tap(card, "button: Sanayi Cad. No:1");
 			Assert.Equal("geo:0,0?q=Sanayi+Cad.+No%3A1+Merkez+20000+Denizli", AppHost.LastUri);
-			AppHost.Tap(card, "button: www.firma1.example");
+			Screen.Tap(card, "button: www.firma1.example");
 			Assert.Equal("http://www.firma1.example/", AppHost.LastUri);
 
 			var image = AppHost.Do("tap 4");
@@ -143,7 +143,7 @@ namespace App.Tests
 			Assert.StartsWith("== FirmPage", AppHost.Do("back"));
 			Assert.StartsWith("== NavigationPage > MainPage", AppHost.Do("back"));
 
-			var plain = AppHost.Tap(Open("Firmalar"), "Ege Gıda");
+			var plain = Screen.Tap(Open("Firmalar"), "Ege Gıda");
 			Assert.Contains("Firma görseli bulunmuyor.", plain);
 			Assert.Contains("Ürün görseli bulunmuyor.", plain);
 			Assert.Contains("Yetkili bilgisi bulunmuyor.", plain);
@@ -154,22 +154,22 @@ namespace App.Tests
 		{
 			var screen = Open("Bize Ulaşın");
 			Assert.Contains("image: stream (72 bytes)", screen);
-			AppHost.Tap(screen, "Cumhuriyet Meydanı");
+			Screen.Tap(screen, "Cumhuriyet Meydanı");
 			Assert.Equal("geo:0,0?q=Cumhuriyet+Meydanı+No%3A1+Merkez", AppHost.LastUri);
-			AppHost.Tap(screen, "bilgi@belediye.example");
+			Screen.Tap(screen, "bilgi@belediye.example");
 			Assert.Equal("mailto:bilgi@belediye.example", AppHost.LastUri);
-			AppHost.Tap(screen, "+902581112233");
+			Screen.Tap(screen, "+902581112233");
 			Assert.Equal("tel:+902581112233", AppHost.LastUri);
-			AppHost.Tap(screen, "label: https://belediye.example");
+			Screen.Tap(screen, "label: https://belediye.example");
 			Assert.Equal("https://belediye.example/", AppHost.LastUri);
 		}
 
 		[Fact]
 		public void SocialButtonsOpenTheirPages()
 		{
-			AppHost.Tap(Home(), "button: Facebook");
+			Screen.Tap(Home(), "button: Facebook");
 			Assert.Equal("https://www.facebook.com/", AppHost.LastUri);
-			AppHost.Tap(Home(), "button: Twitter");
+			Screen.Tap(Home(), "button: Twitter");
 			Assert.Equal("https://www.twitter.com/", AppHost.LastUri);
 		}
 
@@ -180,12 +180,12 @@ namespace App.Tests
 
 			var screen = Open("Haberler");
 			Assert.DoesNotContain("search:", screen);
-			screen = AppHost.Tap(screen, "image: search_icon.png");
+			screen = Screen.Tap(screen, "image: search_icon.png");
 			Assert.Contains("search:", screen);
-			screen = AppHost.Tap(screen, "image: search_icon.png");
+			screen = Screen.Tap(screen, "image: search_icon.png");
 			Assert.DoesNotContain("search:", screen);
 
-			var detail = AppHost.Tap(screen, "Asfalt");
+			var detail = Screen.Tap(screen, "Asfalt");
 			Assert.DoesNotContain("search_icon.png", detail);
 			screen = AppHost.Do("back");
 			Assert.StartsWith("== NewsPage", screen);

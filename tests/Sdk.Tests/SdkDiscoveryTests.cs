@@ -32,8 +32,8 @@ namespace Sdk.Tests
 			SdkHost.Do("resume");
 			var screen = SdkHost.WaitFor(s => s.Contains("row: " + name + " (") && s.Contains("row: other ("));
 			Assert.Contains("button: Connect (disabled)", screen);
-			screen = SdkHost.Tap(screen, "row: " + name);
-			SdkHost.Tap(screen, "button: Connect");
+			screen = Screen.Tap(screen, "row: " + name);
+			Screen.Tap(screen, "button: Connect");
 			SdkHost.WaitFor("label: Found by discovery");
 		}
 	}

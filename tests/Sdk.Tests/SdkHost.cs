@@ -74,15 +74,23 @@ namespace Sdk.Tests
 			return WaitFor(s => s.Contains(text));
 		}
 
-		public static int Line(string screen, string text)
+		/// <summary>Disconnects, then connects from the connection page to the address, as a user does.</summary>
+		public static string ConnectTo(string authority)
 		{
-			var line = screen.Split('\n').First(l => l.Contains(text));
-			return int.Parse(line.Substring(0, 4).Trim());
+			_ = FirstScreen;
+			Android.Host.Invoke(() => UXDivers.Gorilla.Coordinator.Instance.Disconnect(true));
+			var screen = WaitFor("button: Connect");
+			screen = Do("type " + Screen.Line(screen, "entry:") + " " + authority);
+			return Screen.Tap(screen, "button: Connect");
 		}
 
-		public static string Tap(string screen, string text)
+		/// <summary>Shows the previewed Hello.xaml, connecting to the preview server again if needed.</summary>
+		public static string Previewed()
 		{
-			return Do("tap " + Line(screen, text));
+			_ = FirstScreen;
+			if (!Do("").Contains("label: Hello from XAML"))
+				ConnectTo(Server.Authority);
+			return WaitFor("label: Hello from XAML");
 		}
 
 		public static int FreePort()
@@ -94,22 +102,6 @@ namespace Sdk.Tests
 			return port;
 		}
 
-		static string root;
-
-		public static string Root
-		{
-			get
-			{
-				if (root == null)
-				{
-					var dir = new DirectoryInfo(AppContext.BaseDirectory);
-					while (!File.Exists(Path.Combine(dir.FullName, "All.sln")))
-						dir = dir.Parent;
-					root = dir.FullName;
-				}
-				return root;
-			}
-		}
 	}
 
 	/// <summary>A preview server stand-in process on a free port of this machine, its output kept.</summary>
@@ -122,7 +114,7 @@ namespace Sdk.Tests
 		{
 			Port = SdkHost.FreePort();
 			var info = new ProcessStartInfo("node", string.Format("\"{0}\" \"{1}\" --port {2} --discovery-port 0 {3}",
-				Path.Combine(SdkHost.Root, "stubs", "preview-server", "server.js"), folder, Port, options))
+				Path.Combine(Screen.Root, "stubs", "preview-server", "server.js"), folder, Port, options))
 			{
 				RedirectStandardOutput = true,
 				UseShellExecute = false

@@ -24,29 +24,16 @@ namespace Sdk.Tests
 	{
 		static readonly string Hello = SdkHost.Page("<Label Text=\"Hello from XAML\" /><Label Text=\"{Binding Name}\" />");
 
-		static string Previewed()
-		{
-			_ = SdkHost.FirstScreen;
-			if (!SdkHost.Do("").Contains("label: Hello from XAML"))
-			{
-				Android.Host.Invoke(() => Coordinator.Instance.Disconnect(true));
-				var screen = SdkHost.WaitFor("button: Connect");
-				screen = SdkHost.Do("type " + SdkHost.Line(screen, "entry:") + " " + SdkHost.Server.Authority);
-				SdkHost.Tap(screen, "button: Connect");
-			}
-			return SdkHost.WaitFor("label: Hello from XAML");
-		}
-
 		[Fact]
 		public void IssuesSwitchToTheStatusPageWhichOpensThemAndSwitchesBack()
 		{
-			Previewed();
+			SdkHost.Previewed();
 			SdkHost.Write("Hello.xaml", Hello.Replace("<Label Text=\"Hello from XAML\" />", "<Label Text=\"Hello from XAML\">"));
 			var screen = SdkHost.WaitFor("== NavigationPage > StatusPage");
 			Assert.Contains("group: Errors (1)", screen);
 			Assert.Contains("button: Show page (disabled)", screen);
 
-			var details = SdkHost.Tap(screen, "cell: XAML:");
+			var details = Screen.Tap(screen, "cell: XAML:");
 			details = SdkHost.WaitFor("== NavigationPage > IssueDetailsPage");
 			Assert.Contains("label: " + Path.Combine(SdkHost.Folder, "Hello.xaml"), details);
 			Assert.StartsWith("== NavigationPage > StatusPage \"Status - version 0.9.1.2\"", SdkHost.Do("back"));
@@ -71,14 +58,14 @@ namespace Sdk.Tests
 
 			Android.Host.Invoke(() => Coordinator.Instance.RequestStatusUpdate());
 			screen = SdkHost.WaitFor("label: No issues.");
-			SdkHost.Tap(screen, "button: Show page");
+			Screen.Tap(screen, "button: Show page");
 			SdkHost.WaitFor("label: Hello from XAML");
 		}
 
 		[Fact]
 		public void FailuresShowTheErrorPageAndReportsReachTheServer()
 		{
-			Previewed();
+			SdkHost.Previewed();
 			try
 			{
 				SdkHost.Write("Hello.xaml", "<local:FailingPage xmlns=\"http://xamarin.com/schemas/2014/forms\" " +
@@ -97,16 +84,16 @@ namespace Sdk.Tests
 			Android.Host.Invoke(() => Coordinator.Instance.Disconnect(true));
 			SdkHost.WaitFor("button: Connect");
 			UnhandledExceptionReporter.ReportException("kept while offline", new InvalidOperationException("offline")).Wait();
-			Previewed();
+			SdkHost.Previewed();
 			Android.Host.Invoke(() => Coordinator.Instance.Disconnect(true));
 			Assert.Contains("offline", SdkHost.Server.WaitForOutput("kept while offline"));
-			Previewed();
+			SdkHost.Previewed();
 		}
 
 		[Fact]
 		public void ServerImagesFollowTheImageNameAndLocalizeGivesItsText()
 		{
-			Previewed();
+			SdkHost.Previewed();
 			var images = Path.Combine(SdkHost.Folder, "images");
 			Directory.CreateDirectory(images);
 			File.WriteAllBytes(Path.Combine(images, "icon.png"), new byte[] { 1, 2, 3 });
@@ -162,7 +149,7 @@ namespace Sdk.Tests
 		[Fact]
 		public void SleepDisconnectsAndWakeUpClearsIt()
 		{
-			Previewed();
+			SdkHost.Previewed();
 			var screen = SdkHost.Do("sleep");
 			screen = SdkHost.WaitFor("== ConnectPage");
 			Assert.True(Coordinator.Instance.IsSleep);
@@ -171,7 +158,7 @@ namespace Sdk.Tests
 
 			SdkHost.Do("resume");
 			Assert.False(Coordinator.Instance.IsSleep);
-			Previewed();
+			SdkHost.Previewed();
 		}
 	}
 }

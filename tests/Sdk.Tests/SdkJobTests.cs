@@ -17,24 +17,6 @@ namespace Sdk.Tests
 	{
 		static PreviewServer Server { get { return SdkHost.Server; } }
 
-		/// <summary>Disconnects, then connects from the connection page to the address, as a user does.</summary>
-		static string ConnectTo(string authority)
-		{
-			_ = SdkHost.FirstScreen;
-			Android.Host.Invoke(() => Coordinator.Instance.Disconnect(true));
-			var screen = SdkHost.WaitFor("button: Connect");
-			screen = SdkHost.Do("type " + SdkHost.Line(screen, "entry:") + " " + authority);
-			return SdkHost.Tap(screen, "button: Connect");
-		}
-
-		static string Previewed()
-		{
-			_ = SdkHost.FirstScreen;
-			if (!SdkHost.Do("").Contains("label: Hello from XAML"))
-				ConnectTo(Server.Authority);
-			return SdkHost.WaitFor("label: Hello from XAML");
-		}
-
 		[Fact]
 		public void CreateApplicationShowsTheConnectionPageAndConnectsTheConfiguredServer()
 		{
@@ -46,7 +28,7 @@ namespace Sdk.Tests
 			Assert.Contains("entry: " + Server.Authority, screen);
 			Assert.Equal(SdkUsage.Sdk, SdkUsageHelper.Usage);
 
-			Previewed();
+			SdkHost.Previewed();
 			Assert.Equal(new Uri(Server.Address), Application.Current.Properties["LastConnectedServerAddress"]);
 
 			// Connected by hand to another server before sleep, the next start, with the same
@@ -55,14 +37,14 @@ namespace Sdk.Tests
 			File.WriteAllText(Path.Combine(folder, "Other.xaml"), SdkHost.Page("<Label Text=\"From the other server\" />"));
 			using (var other = new PreviewServer(folder, "--name other"))
 			{
-				ConnectTo(other.Authority);
+				SdkHost.ConnectTo(other.Authority);
 				SdkHost.WaitFor("label: From the other server");
 				SdkHost.Do("sleep");
 				SdkHost.Do("resume");
 				screen = StartAgain("label: From the other server");
 				Assert.Contains("entry: " + other.Authority, screen);
 				Assert.Contains("label: From the other server", screen);
-				Previewed();
+				SdkHost.Previewed();
 			}
 		}
 
@@ -100,7 +82,7 @@ namespace Sdk.Tests
 			Assert.Throws<ArgumentNullException>(() => Player.UseConnector(null, context));
 			Assert.Throws<ArgumentNullException>(() => Player.UseConnector(new DefaultConnectorProbe(), null));
 
-			Previewed();
+			SdkHost.Previewed();
 			Android.Host.Invoke(() => Coordinator.Instance.Disconnect(false));
 			Application used = null;
 			Android.Host.Invoke(() => used = Player.UseApplication(app, context, new Config(new Uri(Server.Address))));
@@ -122,7 +104,7 @@ namespace Sdk.Tests
 		[Fact]
 		public void ConnectionPageConnectsDisconnectsAndShowsWhatWentWrong()
 		{
-			Previewed();
+			SdkHost.Previewed();
 			var statuses = new List<BackendStatus>();
 			EventHandler<CommunicationStatusChangedEventArgs> record = (s, e) => { lock (statuses) statuses.Add(e.NewStatus); };
 
@@ -130,16 +112,16 @@ namespace Sdk.Tests
 			// disconnects and its Connect button connects again.
 			using (var idle = new PreviewServer(Directory.CreateDirectory(SdkHost.Folder + "-empty").FullName))
 			{
-				ConnectTo(idle.Authority);
+				SdkHost.ConnectTo(idle.Authority);
 				var connected = SdkHost.WaitFor("Waiting for a XAML file to preview.");
-				SdkHost.Tap(connected, "button: Disconnect");
-				SdkHost.Tap(SdkHost.WaitFor("button: Connect"), "button: Connect");
+				Screen.Tap(connected, "button: Disconnect");
+				Screen.Tap(SdkHost.WaitFor("button: Connect"), "button: Connect");
 				SdkHost.WaitFor("Waiting for a XAML file to preview.");
 			}
 
-			var screen = ConnectTo("127.0.0.1:" + SdkHost.FreePort());
+			var screen = SdkHost.ConnectTo("127.0.0.1:" + SdkHost.FreePort());
 			screen = SdkHost.WaitFor("The connection was refused.");
-			screen = SdkHost.Tap(screen, "button: Disconnect");
+			screen = Screen.Tap(screen, "button: Disconnect");
 			Assert.Contains("button: Connect", screen);
 
 			// An unresolvable address is reported, and the player disconnects by itself; the new
@@ -147,8 +129,8 @@ namespace Sdk.Tests
 			var errors = new List<CommunicationErrorEventArgs>();
 			EventHandler<CommunicationErrorEventArgs> recordError = (s, e) => { lock (errors) errors.Add(e); };
 			Coordinator.Instance.CommunicationError += recordError;
-			screen = SdkHost.Do("type " + SdkHost.Line(screen, "entry:") + " unknown-host.invalid:9014");
-			SdkHost.Tap(screen, "button: Connect");
+			screen = SdkHost.Do("type " + Screen.Line(screen, "entry:") + " unknown-host.invalid:9014");
+			Screen.Tap(screen, "button: Connect");
 			screen = SdkHost.WaitFor(s => errors.Count > 0 && s.Contains("button: Connect"));
 			Coordinator.Instance.CommunicationError -= recordError;
 			Assert.True(errors[0].IsResolutionError);
@@ -156,8 +138,8 @@ namespace Sdk.Tests
 			Coordinator.Instance.CommunicationStatusChanged += record;
 			try
 			{
-				screen = SdkHost.Do("type " + SdkHost.Line(screen, "entry:") + " " + Server.Authority);
-				SdkHost.Tap(screen, "button: Connect");
+				screen = SdkHost.Do("type " + Screen.Line(screen, "entry:") + " " + Server.Authority);
+				Screen.Tap(screen, "button: Connect");
 				SdkHost.WaitFor("label: Hello from XAML");
 			}
 			finally
@@ -170,29 +152,29 @@ namespace Sdk.Tests
 		[Fact]
 		public void HandshakeReportsThePlayerAndRefusesIncompatibleServers()
 		{
-			Previewed();
+			SdkHost.Previewed();
 			Assert.Contains("player information: Android 10, Host stand-in, xhdpi, sdk 0.9.1.2 (Sdk), assemblies Xamarin.Forms.Core, System.Private.CoreLib",
 				Server.WaitForOutput("player information"));
 
 			using (var old = new PreviewServer(SdkHost.Folder, "--server-version 0.0.1 --name old"))
 			{
-				ConnectTo(old.Authority);
+				SdkHost.ConnectTo(old.Authority);
 				var screen = SdkHost.WaitFor("Incompatible server version 0.0.1 (old)");
 				Assert.StartsWith("== ConnectPage", screen);
 				Assert.False(Coordinator.Instance.Config.AutoConnect);
 			}
 			using (var closed = new PreviewServer(SdkHost.Folder, "--no-sdk --name closed"))
 			{
-				ConnectTo(closed.Authority);
+				SdkHost.ConnectTo(closed.Authority);
 				SdkHost.WaitFor("SDK feature is not available.");
 			}
-			Previewed();
+			SdkHost.Previewed();
 		}
 
 		[Fact]
 		public void PreviewFollowsTheSavedFileItsSampleDataAndOptions()
 		{
-			Previewed();
+			SdkHost.Previewed();
 			Assert.Contains("label: Ada", SdkHost.Do(""));
 			try
 			{
