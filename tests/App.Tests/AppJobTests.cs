@@ -1,6 +1,11 @@
+using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Threading;
 using BeldeZo.Data;
 using BeldeZo.IO;
+using Xamarin.Forms;
 using Xunit;
 
 namespace App.Tests
@@ -21,6 +26,22 @@ namespace App.Tests
 		static string Open(string menu)
 		{
 			return Screen.Tap(Home(), "button: " + menu);
+		}
+
+		/// <summary>Builds a page on the UI thread and waits for its bound list; true when every change to it came on the UI thread.</summary>
+		static bool FilledOnTheUIThread<T>(Func<ObservableCollection<T>> build)
+		{
+			ObservableCollection<T> data = null;
+			var onUIThread = new List<bool>();
+			Android.Host.Invoke(() =>
+			{
+				data = build();
+				data.CollectionChanged += (s, e) => { lock (onUIThread) onUIThread.Add(Android.Host.IsUIThread); };
+			});
+			for (int i = 0; i < 50 && data.Count == 0; i++)
+				Thread.Sleep(100);
+			lock (onUIThread)
+				return data.Count > 0 && onUIThread.Count > 0 && onUIThread.All(ui => ui);
 		}
 
 		[Fact]
@@ -50,6 +71,31 @@ namespace App.Tests
 			Assert.Matches(@"image: stream \((78|81) bytes\)", image);
 			Screen.Tap(screen, "image: stream");
 			Assert.Equal(image.Contains("78") ? "https://example.org/manset/1" : "https://example.org/manset/2", AppHost.LastUri);
+
+			// Reloads: to a shorter list while the second headline shows, and back; one fade chain
+			// runs, so the next fade-in, 7 s on, shows the first headline again.
+			var stored = new Database("data.db").SelectList<Headline>();
+			BeldeZo.Views.CarouselView carousel = null;
+			Func<long> shown = () =>
+			{
+				long length = 0;
+				Android.Host.Invoke(() => length = ((StreamImageSource)((Image)carousel.Content).Source).Stream(CancellationToken.None).Result.Length);
+				return length;
+			};
+			Android.Host.Invoke(() => { carousel = new BeldeZo.Views.CarouselView(); carousel.UpdateData(); });
+			new Database("data.db").DeleteAllAndInsertList<Headline>(stored.Take(1).ToList());
+			try
+			{
+				Android.Host.Invoke(() => carousel.UpdateData());
+				Assert.Equal(78, shown());
+			}
+			finally
+			{
+				new Database("data.db").DeleteAllAndInsertList<Headline>(stored);
+			}
+			Android.Host.Invoke(() => carousel.UpdateData());
+			Thread.Sleep(8500);
+			Assert.Equal(78, shown());
 		}
 
 		[Fact]
@@ -110,6 +156,19 @@ namespace App.Tests
 			Assert.Contains("label: Basketbol ve voleybol sahası.", detail);
 			Assert.Contains("image: stream (", detail);
 			Assert.Contains("list:", AppHost.Do("back"));
+
+			// A facility that can't be fetched shows nothing, and back leaves the page.
+			AppHost.StopApi();
+			try
+			{
+				Assert.Contains("list:", Screen.Tap(screen, "Kapalı Yüzme Havuzu"));
+			}
+			finally
+			{
+				AppHost.StartApi();
+			}
+			Assert.StartsWith("== NavigationPage > MainPage", AppHost.Do("back"));
+			Assert.True(FilledOnTheUIThread(() => new BeldeZo.Pages.FacilityPage().Data));
 		}
 
 		[Fact]
@@ -147,6 +206,19 @@ namespace App.Tests
 			Assert.Contains("Firma görseli bulunmuyor.", plain);
 			Assert.Contains("Ürün görseli bulunmuyor.", plain);
 			Assert.Contains("Yetkili bilgisi bulunmuyor.", plain);
+
+			// A firm that can't be fetched opens nothing, and back leaves the list.
+			screen = Open("Firmalar");
+			AppHost.StopApi();
+			try
+			{
+				Assert.StartsWith("== FirmPage", Screen.Tap(screen, "Ege Gıda"));
+			}
+			finally
+			{
+				AppHost.StartApi();
+			}
+			Assert.StartsWith("== NavigationPage > MainPage", AppHost.Do("back"));
 		}
 
 		[Fact]
@@ -162,6 +234,7 @@ namespace App.Tests
 			Assert.Equal("tel:+902581112233", AppHost.LastUri);
 			Screen.Tap(screen, "label: https://belediye.example");
 			Assert.Equal("https://belediye.example/", AppHost.LastUri);
+			Assert.True(FilledOnTheUIThread(() => new BeldeZo.Pages.ContactPage().Data));
 		}
 
 		[Fact]

@@ -139,8 +139,8 @@ namespace App.Tests
 			Assert.ThrowsAny<Exception>(() => Utilities.JsonToObject<Sample>("[{\"Id\":7}]"));
 
 			Assert.True(Utilities.IsAnyNullOrEmpty(null));
-			Assert.False(Utilities.IsAnyNullOrEmpty(new Sample { Id = 1 }));
-			Assert.True(Utilities.IsAnyNullOrEmpty(new Sample { Name = "x" }));
+			Assert.True(Utilities.IsAnyNullOrEmpty(new Sample { Id = 1 }));
+			Assert.False(Utilities.IsAnyNullOrEmpty(new Sample { Name = "x" }));
 		}
 
 		[Fact]

@@ -71,10 +71,10 @@ namespace BeldeZo.Core
                 object value = pi.GetValue(pi.GetGetMethod().IsStatic ? null : obj);
 
                 if (value == null)
-                    return false;
+                    return true;
             }
 
-            return true;
+            return false;
         }
 
         private static String RemoveDiacritics(String text)

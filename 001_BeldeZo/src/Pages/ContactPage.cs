@@ -82,10 +82,12 @@ namespace BeldeZo.Pages
 
 			var SourceData = DataManager.Instance.RetrieveList<Contact> ();
 
-			Data.Clear ();
-			foreach (Contact item in SourceData) {
-				Data.Add (item);
-			}
+			Device.BeginInvokeOnMainThread (() => {
+				Data.Clear ();
+				foreach (Contact item in SourceData) {
+					Data.Add (item);
+				}
+			});
 
 			OnPropertyChanged ("Data");
 

@@ -68,9 +68,9 @@ namespace BeldeZo.Pages
 					listView.IsVisible = false;
 					textView.IsVisible = true;
 					textView.ResetScroll ();
-				}
 
-				NavigationDepth++;
+					NavigationDepth++;
+				}
 
 				IsBusy = false;
 
@@ -85,11 +85,13 @@ namespace BeldeZo.Pages
 
 			var SourceData = DataManager.Instance.RetrieveList<Facility> ();
 
-			Data.Clear ();
+			Device.BeginInvokeOnMainThread (() => {
+				Data.Clear ();
 
-			foreach (Facility item in SourceData) {
-				Data.Add (item);
-			}
+				foreach (Facility item in SourceData) {
+					Data.Add (item);
+				}
+			});
 
 			OnPropertyChanged ("Data");
 

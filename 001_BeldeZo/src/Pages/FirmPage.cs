@@ -102,9 +102,12 @@ namespace BeldeZo.Pages
 			if (company.Banner == null)
 			{
 				company = DataManager.Instance.RetrieveSingle<Firm>(company.Id);
-				company.Certificates = company.Certificates.Replace(",",", ");
-				company.ExportingCountries = company.ExportingCountries.Replace(",", ", ");
-				company.ImportingCountries = company.ImportingCountries.Replace(",", ", ");
+				if (company != null)
+				{
+					company.Certificates = company.Certificates?.Replace(",",", ");
+					company.ExportingCountries = company.ExportingCountries?.Replace(",", ", ");
+					company.ImportingCountries = company.ImportingCountries?.Replace(",", ", ");
+				}
 			}
 			
 			if (company == null)

@@ -1,6 +1,7 @@
 /*
  * Shows stored headlines one at a time in a tappable image, cycling them with timed fades.
- * UpdateData reloads Data from the data manager, shows the next headline and starts a timer chain:
+ * UpdateData reloads Data from the data manager, shows the next headline and starts a timer chain
+ * unless one runs:
  * StartFadeOut fades out over two seconds and schedules StartFadeIn, which advances CurrentIndex,
  * fades in and schedules the next fade-out five seconds later.
  */
@@ -25,6 +26,11 @@ namespace BeldeZo.Views
         /// </summary>
         private int CurrentIndex = -1;
 
+        /// <summary>
+        /// True while a fade chain runs, so that UpdateData starts no second one.
+        /// </summary>
+        private bool isFading;
+
         public CarouselView ()
 		{
             InitializeComponent();
@@ -36,7 +42,11 @@ namespace BeldeZo.Views
 
         public void UpdateData()
         {
-            Device.StartTimer(TimeSpan.FromSeconds(5), StartFadeOut);
+            if (!isFading)
+            {
+                isFading = true;
+                Device.StartTimer(TimeSpan.FromSeconds(5), StartFadeOut);
+            }
 
             List<Headline> temp = DataManager.Instance.RetrieveList<Headline>();
             Data.Clear();
@@ -57,6 +67,7 @@ namespace BeldeZo.Views
             { 
                 // Returning without scheduling StartFadeIn ends the cycle when there are no
                 // headlines.
+                isFading = false;
                 return false;
             }
 
@@ -87,7 +98,7 @@ namespace BeldeZo.Views
             if (Data.Count > 0)
             {
                 CurrentIndex++;
-                if (CurrentIndex == Data.Count)
+                if (CurrentIndex >= Data.Count)
                 {
                     CurrentIndex = 0;
                 }

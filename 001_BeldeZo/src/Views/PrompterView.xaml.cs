@@ -10,6 +10,11 @@ namespace BeldeZo.Views
     {
         public string PrompterText { get; set; }
 
+        /// <summary>
+        /// ScrollX at the previous tick: a scroll request moves the view only after the tick.
+        /// </summary>
+        double lastScrollX = -1;
+
         public PrompterView()
         {
             InitializeComponent();
@@ -38,7 +43,8 @@ namespace BeldeZo.Views
 
         bool ScrollRight()
         {
-            double deltaX = scroll.ScrollX;
+            double deltaX = lastScrollX;
+            lastScrollX = scroll.ScrollX;
             scroll.ScrollToAsync(scroll.ScrollX + 2, 0, animated: false);
             if (deltaX < scroll.ScrollX)
             {
@@ -46,6 +52,7 @@ namespace BeldeZo.Views
             }
             else
             {
+                lastScrollX = -1;
                 Device.StartTimer(TimeSpan.FromSeconds(3), ResetScroll);
                 return false;
             }
