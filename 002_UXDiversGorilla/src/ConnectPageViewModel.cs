@@ -605,8 +605,11 @@ namespace UXDivers.Gorilla
 				else
 				{
 					// Fixed Mode
-					var address = new Uri(string.Format("http://{0}", ServerAddress));
-					Coordinator.Instance.Connect(address, true);
+					Uri address;
+					if (Uri.TryCreate(string.Format("http://{0}", ServerAddress), UriKind.Absolute, out address))
+						Coordinator.Instance.Connect(address, true);
+					else
+						Status = string.Format(SR.ResolutionError, Environment.NewLine, ServerAddress);
 				}
 			}
 			else

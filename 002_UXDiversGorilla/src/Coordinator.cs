@@ -864,7 +864,7 @@ namespace UXDivers.Gorilla
 						case SwitchBackToPageBehavior.Never:
 							return;
 						case SwitchBackToPageBehavior.ErrorsCleared:
-							if (!payload.statusOk || payload.errors.Length > 0)
+							if (!payload.statusOk || payload.errors != null && payload.errors.Length > 0)
 							{
 								return;
 							}

@@ -48,15 +48,22 @@ namespace UXDivers.Gorilla
 				action();
 			else
 			{
-				var actionReady = new System.Threading.ManualResetEvent(false);
-				
-				Device.BeginInvokeOnMainThread(() =>
+				using (var actionReady = new System.Threading.ManualResetEvent(false))
 				{
-					action();
-					actionReady.Set();
-				});
+					Device.BeginInvokeOnMainThread(() =>
+					{
+						try
+						{
+							action();
+						}
+						finally
+						{
+							actionReady.Set();
+						}
+					});
 
-				actionReady.WaitOne();
+					actionReady.WaitOne();
+				}
 			}
 		}
 	}

@@ -94,7 +94,11 @@ namespace UXDivers.Gorilla
 					_outputFormetter.AppendLine();
 				}
 
-				_outputFormetter.Append('"').Append(name).Append('"').Append(": [");
+				if (parentData.IsObject)
+				{
+					_outputFormetter.Append('"').Append(name).Append('"').Append(": ");
+				}
+				_outputFormetter.Append("[");
 				_outputFormetter.IncrementIndent();
 
 				parentData.ItemCount++;

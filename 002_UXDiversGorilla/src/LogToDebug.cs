@@ -32,7 +32,7 @@ namespace UXDivers.Gorilla
 
 		private static void LogMessage (object sender, LogEventArgs e)
 		{
-			Debug.WriteLine (string.Format ("GorillaSDK: {0}", e.Message));
+			Debug.WriteLine (string.Format ("GorillaSDK: {0}", e.Message ?? e.Exception?.ToString ()));
 		}
 	}
 }

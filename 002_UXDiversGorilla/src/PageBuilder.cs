@@ -176,8 +176,9 @@ namespace UXDivers.Gorilla
 				@namespace = "Xamarin.Forms";
 				assemblyName = Coordinator.FormsAssemblyName;
 			} else if (xmlNsDefinition == "http://schemas.microsoft.com/winfx/2009/xaml") {
-				@namespace = "Xamarin.Forms.Xaml";
-				assemblyName = "Xamarin.Forms.Xaml";
+				// The XAML language's types, such as x:String and x:Int32, are the core library's.
+				@namespace = "System";
+				assemblyName = typeof (string).GetTypeInfo ().Assembly.GetName ().Name;
 			} else {
 				@namespace = null;
 				assemblyName = null;

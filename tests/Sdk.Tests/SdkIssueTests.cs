@@ -2,6 +2,9 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
 using UXDivers.Gorilla;
 using Xamarin.Forms;
 using Xunit;
@@ -37,6 +40,12 @@ namespace Sdk.Tests
 			details = SdkHost.WaitFor("== NavigationPage > IssueDetailsPage");
 			Assert.Contains("label: " + Path.Combine(SdkHost.Folder, "Hello.xaml"), details);
 			Assert.StartsWith("== NavigationPage > StatusPage \"Status - version 0.9.1.2\"", SdkHost.Do("back"));
+
+			// An update that carries no error list switches back too.
+			var error = Coordinator.Instance.Errors.Single();
+			var update = new JObject { ["xaml"] = Hello, ["statusOk"] = true, ["serverStartTime"] = error.serverStartTime, ["targetId"] = error.targetId, ["processedFiles"] = new JArray() };
+			typeof(Coordinator).GetMethod("TargetUpdatedMessageHandler", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Coordinator.Instance, new object[] { update.ToString() });
+			SdkHost.WaitFor("label: Hello from XAML");
 
 			SdkHost.Write("Hello.xaml", Hello);
 			SdkHost.WaitFor("label: Hello from XAML");
@@ -79,6 +88,9 @@ namespace Sdk.Tests
 				SdkHost.Write("Hello.xaml", Hello);
 			}
 			SdkHost.WaitFor("label: Ada");
+
+			// A failure on the main thread ends a wait for it.
+			Assert.True(Task.Run(() => DeviceExtensions.InvokeOnMainThreadWaitting(() => throw new InvalidOperationException("on the main thread"))).Wait(5000));
 
 			// A report made while no server is connected is sent when the next connection closes.
 			Android.Host.Invoke(() => Coordinator.Instance.Disconnect(true));

@@ -123,6 +123,8 @@ namespace Sdk.Tests
 			screen = SdkHost.WaitFor("The connection was refused.");
 			screen = Screen.Tap(screen, "button: Disconnect");
 			Assert.Contains("button: Connect", screen);
+			screen = Screen.Tap(SdkHost.Do("type " + Screen.Line(screen, "entry:")), "button: Connect");
+			Assert.Contains("Can't resolve the server address", screen);
 
 			// An unresolvable address is reported, and the player disconnects by itself; the new
 			// connection page offers to connect again.

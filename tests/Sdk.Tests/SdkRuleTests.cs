@@ -85,6 +85,8 @@ namespace Sdk.Tests
 			Assert.IsType<SamplePage>(Build("<local:SamplePage " + Forms + " xmlns:local=\"clr-namespace:Sdk.Tests;assembly=Sdk.Tests\" />", payload));
 			Assert.IsType<GenericPage<SampleItem>>(Build("<local:GenericPage " + Forms +
 				" xmlns:local=\"clr-namespace:Sdk.Tests;assembly=Sdk.Tests\" x:TypeArguments=\"local:SampleItem\" />", payload));
+			Assert.IsType<GenericPage<string>>(Build("<local:GenericPage " + Forms +
+				" xmlns:local=\"clr-namespace:Sdk.Tests;assembly=Sdk.Tests\" x:TypeArguments=\"x:String\" />", payload));
 			var wrapped = Assert.IsType<ContentPage>(Build("<ContentView " + Forms + "><Label Text=\"x\" /></ContentView>", payload));
 			Assert.IsType<Label>(Assert.IsType<ContentView>(wrapped.Content).Content);
 			Assert.Null(payload.errors);
@@ -223,6 +225,17 @@ namespace Sdk.Tests
 				Assert.Contains(json["imageProperties"], p => ((string)p["type"]).EndsWith("Image") && (string)p["property"] == "Source");
 				Assert.Contains(json["types"], t => t["dataTemplatePropRestrictions"] != null);
 			}
+
+			var text = new System.Text.StringBuilder();
+			var writer = new JsonWriter(text);
+			writer.StartObject();
+			writer.StartArray("rows");
+			writer.StartArray();
+			writer.AddValue("x");
+			writer.EndArray();
+			writer.EndArray();
+			writer.EndObject();
+			Assert.Equal("x", (string)JObject.Parse(text.ToString())["rows"][0][0]);
 		}
 
 		[Fact]

@@ -50,6 +50,7 @@ namespace UXDivers.Gorilla.Platform
 				_serverList = new DiscoveredServer[0];
 				if (!_isScheduled) {
 					emitNow = true;
+					_isScheduled = true;
 				}
 			}
 
