@@ -36,7 +36,20 @@ namespace Sdk.Tests
 				Environment.SetEnvironmentVariable("PREVIEW_SERVER_NAME", Environment.GetEnvironmentVariable("PREVIEW_DISCOVERY_NAME"));
 		}
 
-		static readonly Lazy<string> first = new Lazy<string>(() => Android.Host.Start(typeof(Preview.MainActivity).Assembly));
+		// The server is paused while the first screen settles, so that it is the connection page
+		// however fast the connection would be.
+		static readonly Lazy<string> first = new Lazy<string>(() =>
+		{
+			Server.Signal("STOP");
+			try
+			{
+				return Android.Host.Start(typeof(Preview.MainActivity).Assembly);
+			}
+			finally
+			{
+				Server.Signal("CONT");
+			}
+		});
 
 		public static string FirstScreen { get { return first.Value; } }
 
@@ -59,12 +72,19 @@ namespace Sdk.Tests
 			return Android.Host.Execute(command);
 		}
 
+		/// <summary>Reprints the screen until it satisfies the condition or the seconds are over.</summary>
+		static string Poll(Func<string, bool> condition, int seconds)
+		{
+			var screen = Do("");
+			for (var deadline = DateTime.UtcNow.AddSeconds(seconds); !condition(screen) && DateTime.UtcNow < deadline; screen = Do(""))
+				Thread.Sleep(200);
+			return screen;
+		}
+
 		/// <summary>Reprints the screen until it satisfies the condition (15 s at most).</summary>
 		public static string WaitFor(Func<string, bool> condition)
 		{
-			var screen = Do("");
-			for (var deadline = DateTime.UtcNow.AddSeconds(15); !condition(screen) && DateTime.UtcNow < deadline; screen = Do(""))
-				Thread.Sleep(200);
+			var screen = Poll(condition, 15);
 			Assert.True(condition(screen), "the screen never got there:\n" + screen);
 			return screen;
 		}
@@ -88,7 +108,8 @@ namespace Sdk.Tests
 		public static string Previewed()
 		{
 			_ = FirstScreen;
-			if (!Do("").Contains("label: Hello from XAML"))
+			// A connection on its way shows the preview by itself.
+			if (!Poll(s => s.Contains("label: Hello from XAML") || s.Contains("button: Connect"), 5).Contains("label: Hello from XAML"))
 				ConnectTo(Server.Authority);
 			return WaitFor("label: Hello from XAML");
 		}
@@ -147,6 +168,13 @@ namespace Sdk.Tests
 			lock (output)
 				Assert.Fail("the preview server never printed '" + text + "':\n" + string.Join("\n", output));
 			return null;
+		}
+
+		/// <summary>Sends the server's process a signal: STOP pauses it, CONT resumes it.</summary>
+		public void Signal(string name)
+		{
+			using (var kill = Process.Start("kill", "-" + name + " " + process.Id))
+				kill.WaitForExit();
 		}
 
 		public void Dispose()
