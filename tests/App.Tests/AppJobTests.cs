@@ -44,6 +44,20 @@ namespace App.Tests
 				return data.Count > 0 && onUIThread.Count > 0 && onUIThread.All(ui => ui);
 		}
 
+		/// <summary>Taps the line with the text while the API stand-in is stopped, and returns the screen after it.</summary>
+		static string TapWhileTheServiceIsDown(string screen, string text)
+		{
+			AppHost.StopApi();
+			try
+			{
+				return Screen.Tap(screen, text);
+			}
+			finally
+			{
+				AppHost.StartApi();
+			}
+		}
+
 		[Fact]
 		public void TickerJoinsTheAnnouncementsAndFallsBackWithoutAny()
 		{
@@ -158,15 +172,7 @@ namespace App.Tests
 			Assert.Contains("list:", AppHost.Do("back"));
 
 			// A facility that can't be fetched shows nothing, and back leaves the page.
-			AppHost.StopApi();
-			try
-			{
-				Assert.Contains("list:", Screen.Tap(screen, "Kapalı Yüzme Havuzu"));
-			}
-			finally
-			{
-				AppHost.StartApi();
-			}
+			Assert.Contains("list:", TapWhileTheServiceIsDown(screen, "Kapalı Yüzme Havuzu"));
 			Assert.StartsWith("== NavigationPage > MainPage", AppHost.Do("back"));
 			Assert.True(FilledOnTheUIThread(() => new BeldeZo.Pages.FacilityPage().Data));
 		}
@@ -208,16 +214,7 @@ namespace App.Tests
 			Assert.Contains("Yetkili bilgisi bulunmuyor.", plain);
 
 			// A firm that can't be fetched opens nothing, and back leaves the list.
-			screen = Open("Firmalar");
-			AppHost.StopApi();
-			try
-			{
-				Assert.StartsWith("== FirmPage", Screen.Tap(screen, "Ege Gıda"));
-			}
-			finally
-			{
-				AppHost.StartApi();
-			}
+			Assert.StartsWith("== FirmPage", TapWhileTheServiceIsDown(Open("Firmalar"), "Ege Gıda"));
 			Assert.StartsWith("== NavigationPage > MainPage", AppHost.Do("back"));
 		}
 
