@@ -58,6 +58,20 @@ namespace App.Tests
 			System.Threading.Tasks.Task.Run(() => output.ReadToEnd());
 		}
 
+		/// <summary>Runs the work while the API stand-in is stopped, and returns its result.</summary>
+		public static T WhileTheServiceIsDown<T>(Func<T> work)
+		{
+			StopApi();
+			try
+			{
+				return work();
+			}
+			finally
+			{
+				StartApi();
+			}
+		}
+
 		public static void StopApi()
 		{
 			if (api != null && !api.HasExited)

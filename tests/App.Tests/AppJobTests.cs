@@ -44,20 +44,6 @@ namespace App.Tests
 				return data.Count > 0 && onUIThread.Count > 0 && onUIThread.All(ui => ui);
 		}
 
-		/// <summary>Taps the line with the text while the API stand-in is stopped, and returns the screen after it.</summary>
-		static string TapWhileTheServiceIsDown(string screen, string text)
-		{
-			AppHost.StopApi();
-			try
-			{
-				return Screen.Tap(screen, text);
-			}
-			finally
-			{
-				AppHost.StartApi();
-			}
-		}
-
 		[Fact]
 		public void TickerJoinsTheAnnouncementsAndFallsBackWithoutAny()
 		{
@@ -88,7 +74,8 @@ namespace App.Tests
 
 			// Reloads: to a shorter list while the second headline shows, and back; one fade chain
 			// runs, so the next fade-in, 7 s on, shows the first headline again.
-			var stored = new Database("data.db").SelectList<Headline>();
+			var database = new Database("data.db");
+			var stored = database.SelectList<Headline>();
 			BeldeZo.Views.CarouselView carousel = null;
 			Func<long> shown = () =>
 			{
@@ -97,7 +84,7 @@ namespace App.Tests
 				return length;
 			};
 			Android.Host.Invoke(() => { carousel = new BeldeZo.Views.CarouselView(); carousel.UpdateData(); });
-			new Database("data.db").DeleteAllAndInsertList<Headline>(stored.Take(1).ToList());
+			database.DeleteAllAndInsertList<Headline>(stored.Take(1).ToList());
 			try
 			{
 				Android.Host.Invoke(() => carousel.UpdateData());
@@ -105,7 +92,7 @@ namespace App.Tests
 			}
 			finally
 			{
-				new Database("data.db").DeleteAllAndInsertList<Headline>(stored);
+				database.DeleteAllAndInsertList<Headline>(stored);
 			}
 			Android.Host.Invoke(() => carousel.UpdateData());
 			Thread.Sleep(8500);
@@ -172,7 +159,7 @@ namespace App.Tests
 			Assert.Contains("list:", AppHost.Do("back"));
 
 			// A facility that can't be fetched shows nothing, and back leaves the page.
-			Assert.Contains("list:", TapWhileTheServiceIsDown(screen, "Kapalı Yüzme Havuzu"));
+			Assert.Contains("list:", AppHost.WhileTheServiceIsDown(() => Screen.Tap(screen, "Kapalı Yüzme Havuzu")));
 			Assert.StartsWith("== NavigationPage > MainPage", AppHost.Do("back"));
 			Assert.True(FilledOnTheUIThread(() => new BeldeZo.Pages.FacilityPage().Data));
 		}
@@ -214,7 +201,8 @@ namespace App.Tests
 			Assert.Contains("Yetkili bilgisi bulunmuyor.", plain);
 
 			// A firm that can't be fetched opens nothing, and back leaves the list.
-			Assert.StartsWith("== FirmPage", TapWhileTheServiceIsDown(Open("Firmalar"), "Ege Gıda"));
+			screen = Open("Firmalar");
+			Assert.StartsWith("== FirmPage", AppHost.WhileTheServiceIsDown(() => Screen.Tap(screen, "Ege Gıda")));
 			Assert.StartsWith("== NavigationPage > MainPage", AppHost.Do("back"));
 		}
 

@@ -46,17 +46,12 @@ namespace App.Tests
 
 			var auths = DataManager.Instance.RetrieveList<FirmAuth>(2);
 			Assert.Equal("Ali Çınar", auths.Single().Name);
-			AppHost.StopApi();
-			try
+			Assert.Null(AppHost.WhileTheServiceIsDown(() =>
 			{
 				Assert.Equal(Stored.SelectList<FirmAuth>().Count, DataManager.Instance.RetrieveList<FirmAuth>(2).Count);
 				Assert.Null(DataManager.Instance.RetrieveSingle<News>(1));
-				Assert.Null(DataManager.Instance.UpdateSingle(new News { Id = 1 }, 1, "Title"));
-			}
-			finally
-			{
-				AppHost.StartApi();
-			}
+				return DataManager.Instance.UpdateSingle(new News { Id = 1 }, 1, "Title");
+			}));
 		}
 
 		[Fact]
