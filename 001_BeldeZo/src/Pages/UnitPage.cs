@@ -46,8 +46,8 @@ namespace BeldeZo.Pages
                 GroupHeaderTemplate = (DataTemplate)Application.Current.Resources["HeaderTemplate_Unit"]
             };
 
-            ((ItemsView<Cell>)listView).ItemTemplate = (DataTemplate)Application.Current.Resources["DataTemplate_Unit"];
-            ((VisualElement)listView).Style = (Style)Application.Current.Resources["Style_ListView"];
+            listView.ItemTemplate = (DataTemplate)Application.Current.Resources["DataTemplate_Unit"];
+            listView.Style = (Style)Application.Current.Resources["Style_ListView"];
             listView.ItemTapped += ListView_ItemTapped;
 
             MainStack.Children.Add(listView);
@@ -75,7 +75,7 @@ namespace BeldeZo.Pages
             scheme.Fill(ref data);
             Device.BeginInvokeOnMainThread(() =>
             {
-                ((ItemsView<Cell>)listView).ItemsSource = Data;
+                listView.ItemsSource = Data;
 
             });
             OnPropertyChanged("Data");

@@ -3,37 +3,38 @@
  * in, and lets it move the body's scroll view back to the top.
  */
 namespace BeldeZo.Views {
+	using Xamarin.Forms;
 	using Xamarin.Forms.Xaml;
 	
 	
-	[Xamarin.Forms.Xaml.XamlCompilationAttribute(Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
-	public partial class ImagedContentView : global::Xamarin.Forms.ContentView {
+	[XamlCompilation(XamlCompilationOptions.Compile)]
+	public partial class ImagedContentView : ContentView {
 		
-		public global::Xamarin.Forms.Image BannerImage {
+		public Image BannerImage {
 			get {
-				return this.banner;
+				return banner;
 			}
 		}
 		
-		public global::Xamarin.Forms.Label TitleLabel {
+		public Label TitleLabel {
 			get {
-				return this.title;
+				return title;
 			}
 		}
 		
-		public global::Xamarin.Forms.Label ContentLabel {
+		public Label ContentLabel {
 			get {
-				return this.content;
+				return content;
 			}
 		}
 		
 		public ImagedContentView() {
-			this.InitializeComponent();
+			InitializeComponent();
 		}
 		
 		public void ResetScroll() {
 			// Jumps straight to the top-left, with no animation.
-			this.scroll.ScrollToAsync(0, 0, false);
+			scroll.ScrollToAsync(0, 0, false);
 		}
 	}
 }
