@@ -299,7 +299,7 @@ namespace UXDivers.Gorilla
 		/// </value>
 		public string Version
 		{
-			get { return string.Format(SR.VersionString, "0.9.1.2"); }
+			get { return string.Format(SR.VersionString, AssemblyGlobal.VersionBase); }
 		}
 
 		/// <summary>

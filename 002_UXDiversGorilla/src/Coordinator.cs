@@ -36,7 +36,7 @@ namespace UXDivers.Gorilla
 		IBackend _backend;
 		Uri _currentServerAddress;
 		Uri _baseUri;
-		PlayerVisualStatus _palyerStatus;
+		PlayerVisualStatus _playerStatus;
 		Page _currentPage;
 		object _currentSampleData;
 		Options _currentOptions;
@@ -174,7 +174,7 @@ namespace UXDivers.Gorilla
 
 			if (_instance.Config.ServerAddress != null && _instance.Config.RememberLastConnectedServerAddress)
 			{
-				Application.Current.Properties["LastConfigServerAddress"] = _instance.Config.ServerAddress;
+				Application.Current.Properties[Config.LastConfigServerAddressKey] = _instance.Config.ServerAddress;
 			}
 		}
 
@@ -250,13 +250,13 @@ namespace UXDivers.Gorilla
 		/// <value>The status.</value>
 		public PlayerVisualStatus PlayerStatus
 		{
-			get { return _palyerStatus; }
+			get { return _playerStatus; }
 			private set
 			{
-				if (_palyerStatus != value)
+				if (_playerStatus != value)
 				{
-					var oldValue = _palyerStatus;
-					_palyerStatus = value;
+					var oldValue = _playerStatus;
+					_playerStatus = value;
 					if (PlayerStatusChanged != null)
 					{
 						PlayerStatusChanged(this, new PlayerStatusChangedEventArgs(oldValue, value));
@@ -309,7 +309,7 @@ namespace UXDivers.Gorilla
 
 			if (Config.RememberLastConnectedServerAddress)
 			{
-				Application.Current.Properties["LastConnectedServerAddress"] = serverAddress;
+				Application.Current.Properties[Config.LastConnectedServerAddressKey] = serverAddress;
 			}
 
 			_baseUri = new Uri(serverAddress, "/image/");
@@ -393,10 +393,10 @@ namespace UXDivers.Gorilla
 			string xml = null;
 			if (!hasTypesForAssembly)
 			{
-				var isFoulsImageProperty = isForms ? (Func<PropertyInfo, bool>)FormsFacts.IsFromsImagePropertyHeuristic : null;
+				var isFormsImageProperty = isForms ? (Func<PropertyInfo, bool>)FormsFacts.IsFormsImagePropertyHeuristic : null;
 				var getRestriction = isForms ? (Func<Type, PropertyInfo, DataTemplateRestriction>)FormsFacts.GetRestriction : null;
 
-				var state = new InspectorState(isForms, isFoulsImageProperty, getRestriction);
+				var state = new InspectorState(isForms, isFormsImageProperty, getRestriction);
 				xml = AssemblyInspector.ExtractAssembly(assembly, state, true);
 
 				if (isForms)
@@ -607,7 +607,7 @@ namespace UXDivers.Gorilla
 
 		public void ShowCurrentPage()
 		{
-			var pageToShow = _currentPage as Page;
+			var pageToShow = _currentPage;
 			try
 			{
 				if (_currentSampleData != null)
@@ -1059,7 +1059,7 @@ namespace UXDivers.Gorilla
 												catch (Exception ex)
 												{
 													Logger.LogError(ex, "Preconditions / Derived checks");
-													var summary = string.Format("Failed to evaluate derived type specific precondition.");
+													var summary = "Failed to evaluate derived type specific precondition.";
 													var message = string.Format("Failed to evaluate derived type specific precondition. The reported error: {0} {1}:{2}{0}{3}", Environment.NewLine, ex.GetType().FullName, ex.Message, ex.StackTrace);
 													payload.errors = AddRuntimeError(payload.errors,
 														CreateIssue(summary, message, AreaXaml, ScopePlayer, payload.targetId, precondition.absolutePath));
@@ -1242,7 +1242,7 @@ namespace UXDivers.Gorilla
 			{
 				_app.PresentErrorPage(ex);
 			});
-			_palyerStatus = PlayerVisualStatus.ErrorPage;
+			_playerStatus = PlayerVisualStatus.ErrorPage;
 		}
 
 		async Task ProcessRuntimeException(string message, Exception ex)
@@ -1251,7 +1251,7 @@ namespace UXDivers.Gorilla
 			{
 				_app.PresentErrorPage(message, ex);
 			});
-			_palyerStatus = PlayerVisualStatus.ErrorPage;
+			_playerStatus = PlayerVisualStatus.ErrorPage;
 			await UnhandledExceptionReporter.ReportException(message, ex);
 		}
 	}

@@ -72,7 +72,7 @@ namespace UXDivers.Gorilla
 		/// <summary>
 		/// Checks for the likelyness of an image property going by name.
 		/// </summary>
-		internal static bool IsFromsImagePropertyHeuristic (PropertyInfo property)
+		internal static bool IsFormsImagePropertyHeuristic (PropertyInfo property)
 		{
 			// Uses the type that declares the property, so a property declared on a non-Element
 			// base class is rejected even when it is reached through an Element subclass.

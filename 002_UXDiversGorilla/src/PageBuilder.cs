@@ -43,7 +43,7 @@ namespace UXDivers.Gorilla
 				} else {
 					// Reached when the text has no root element, for example text-only or empty
 					// content.
-					payload.errors = Coordinator.AddRuntimeError (payload.errors, Coordinator.CreateIssue (SR.XamlCannotRetrieveRootError, null, "Xaml", "Player", payload.targetId));
+					payload.errors = Coordinator.AddRuntimeError (payload.errors, Coordinator.CreateIssue (SR.XamlCannotRetrieveRootError, null, Coordinator.AreaXaml, Coordinator.ScopePlayer, payload.targetId));
 				}
 			}
 			return null;
@@ -68,7 +68,7 @@ namespace UXDivers.Gorilla
 					rootType = new TypeInfo (fullType, assembly);
 				} else {
 					string error = string.Format (SR.XamlRootElementWithoutAssembly, ns);
-					payload.errors = Coordinator.AddRuntimeError (payload.errors, Coordinator.CreateIssue (error, null, "Xaml", "Player", payload.targetId));
+					payload.errors = Coordinator.AddRuntimeError (payload.errors, Coordinator.CreateIssue (error, null, Coordinator.AreaXaml, Coordinator.ScopePlayer, payload.targetId));
 					return null;
 				}
 			} else {
@@ -100,14 +100,14 @@ namespace UXDivers.Gorilla
 			// handle generic types
 			if (!string.IsNullOrEmpty (typeArguments)) {
 				// split by ',', can be mixed spaces
-				var binaryArgs = typeArguments.Split (',');
+				var typeArgNames = typeArguments.Split (',');
 				// Example: x:TypeArguments="local:Item, x:String" splits into "local:Item" and "
 				// x:String", which are trimmed and resolved one by one.
-				var args = new TypeInfo[binaryArgs.Length];
+				var args = new TypeInfo[typeArgNames.Length];
 
-				for (int i = 0; i < binaryArgs.Length; i++) {
+				for (int i = 0; i < typeArgNames.Length; i++) {
 					// remove spaces
-					var arg = binaryArgs [i].Trim ();
+					var arg = typeArgNames [i].Trim ();
 
 					// split in namespace + type
 					var nsAndType = arg.Split (':');
@@ -129,19 +129,19 @@ namespace UXDivers.Gorilla
 					// error is recorded and null is returned.
 					if (!namespaces.TryGetValue (nsName, out xmlNs)) {
 						string error = string.Format (SR.UndefinedXmlNamespace, nsName);
-						payload.errors = Coordinator.AddRuntimeError (payload.errors, Coordinator.CreateIssue (error, null, "Xaml", "Player", payload.targetId));
+						payload.errors = Coordinator.AddRuntimeError (payload.errors, Coordinator.CreateIssue (error, null, Coordinator.AreaXaml, Coordinator.ScopePlayer, payload.targetId));
 						return null;
 					}
 
-					string returnNs, returnAss;
+					string returnNs, returnAssembly;
 					// The URI must be a clr-namespace definition or one of the two known XAML
 					// URIs.
-					if (GetNamespaceAndAssembly (xmlNs, out returnNs, out returnAss)) {
+					if (GetNamespaceAndAssembly (xmlNs, out returnNs, out returnAssembly)) {
 						var fullType = string.Format ("{0}.{1}", returnNs, typeName);
-						args [i] = new TypeInfo (fullType, returnAss);
+						args [i] = new TypeInfo (fullType, returnAssembly);
 					} else {
 						string error = string.Format (SR.UnknownXmlNamespace, nsName);
-						payload.errors = Coordinator.AddRuntimeError (payload.errors, Coordinator.CreateIssue (error, null, "Xaml", "Player", payload.targetId));
+						payload.errors = Coordinator.AddRuntimeError (payload.errors, Coordinator.CreateIssue (error, null, Coordinator.AreaXaml, Coordinator.ScopePlayer, payload.targetId));
 						return null;
 					}
 				}
@@ -165,13 +165,13 @@ namespace UXDivers.Gorilla
 			int nsStart = xmlNsDefinition.IndexOf (":");
 			int nsEnd = xmlNsDefinition.IndexOf (";");
 
-			int assStart = xmlNsDefinition.IndexOf ("=");
+			int assemblyStart = xmlNsDefinition.IndexOf ("=");
 
 			// Both ';' and '=' are required, so "clr-namespace:MyApp.Views" without an assembly
 			// part falls through to the URI checks and fails.
-			if (nsEnd != -1 && assStart != -1) {
+			if (nsEnd != -1 && assemblyStart != -1) {
 				@namespace = xmlNsDefinition.Substring (nsStart + 1, nsEnd - nsStart - 1);
-				assemblyName = xmlNsDefinition.Substring (assStart + 1);
+				assemblyName = xmlNsDefinition.Substring (assemblyStart + 1);
 			} else if (xmlNsDefinition == "http://xamarin.com/schemas/2014/forms") {
 				@namespace = "Xamarin.Forms";
 				assemblyName = Coordinator.FormsAssemblyName;

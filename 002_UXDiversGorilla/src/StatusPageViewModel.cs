@@ -56,7 +56,7 @@ namespace UXDivers.Gorilla
 
         public string Title
         {
-            get { return string.Format(SR.StatusPageTitleWithVersion, "0.9.1.2"); }
+            get { return string.Format(SR.StatusPageTitleWithVersion, AssemblyGlobal.VersionBase); }
         }
 
         public bool ShowGeneralIssues {

@@ -29,7 +29,7 @@ namespace Sdk.Tests
 			Assert.Equal(SdkUsage.Sdk, SdkUsageHelper.Usage);
 
 			SdkHost.Previewed();
-			Assert.Equal(new Uri(Server.Address), Application.Current.Properties["LastConnectedServerAddress"]);
+			Assert.Equal(new Uri(Server.Address), Application.Current.Properties[Config.LastConnectedServerAddressKey]);
 
 			// Connected by hand to another server before sleep, the next start, with the same
 			// configured server, connects to that one.

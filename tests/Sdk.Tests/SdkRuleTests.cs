@@ -219,7 +219,7 @@ namespace Sdk.Tests
 		{
 			foreach (var compact in new[] { true, false })
 			{
-				var state = new InspectorState(true, FormsFacts.IsFromsImagePropertyHeuristic, FormsFacts.GetRestriction);
+				var state = new InspectorState(true, FormsFacts.IsFormsImagePropertyHeuristic, FormsFacts.GetRestriction);
 				var json = JObject.Parse(AssemblyInspector.ExtractAssembly(FormsFacts.CoreAssembly, state, compact));
 				Assert.NotEmpty(json["types"]);
 				Assert.Contains(json["imageProperties"], p => ((string)p["type"]).EndsWith("Image") && (string)p["property"] == "Source");
