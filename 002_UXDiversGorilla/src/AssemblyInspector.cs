@@ -132,9 +132,9 @@ namespace UXDivers.Gorilla
 				}
 				builder.EndObject(); // props
 
-				IEnumerable<PropertyInfo> allPropeties = type.GetRuntimeProperties();
+				IEnumerable<PropertyInfo> allProperties = type.GetRuntimeProperties();
 
-				foreach (PropertyInfo propertyInfo in allPropeties)
+				foreach (PropertyInfo propertyInfo in allProperties)
 				{
 					if (propertyInfo.DeclaringType != type)
 					{

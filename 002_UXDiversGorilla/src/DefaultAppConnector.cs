@@ -18,7 +18,7 @@ namespace UXDivers.Gorilla
 		private readonly Application _application;
 		private Page _currentPage;
 
-		readonly ContentPage _dumbContentPage = new ContentPage ();
+		readonly ContentPage _dummyContentPage = new ContentPage ();
 
 		/// <summary>
 		/// Private, so instances come only from the factories, and the Initialized handler removes
@@ -130,7 +130,7 @@ namespace UXDivers.Gorilla
 						// assignment is retried on the main thread. onCompleted then receives null
 						// or the retry's exception, and it does so after Show has already
 						// returned.
-						_application.MainPage = _dumbContentPage;
+						_application.MainPage = _dummyContentPage;
 					} catch (Exception exx) {
 						Logger.LogError (exx);
 					}

@@ -45,7 +45,7 @@ namespace UXDivers.Gorilla
 		/// entry wins when type counts tie, and the final entry is the fallback when nothing
 		/// matches; a signature appended at the end becomes that default.
 		/// </summary>
-		static FormsVersionSignature[] _Signatures = new[] {
+		static FormsVersionSignature[] _signatures = new[] {
 			new FormsVersionSignature (new[] { "1.3.2.6316" }, 215, 434, 2085, 1820, 9393),
 			new FormsVersionSignature (new[] { "1.3.3.6323" }, 215, 435, 2085, 1822, 9393),
 			new FormsVersionSignature (new[] { "1.3.4.6332", "1.3.4.6332"}, 215, 435, 2085, 1847, 9609),
@@ -81,20 +81,20 @@ namespace UXDivers.Gorilla
 		{
 			// Holds the first entry, scanning from the end, whose type count alone matches; it is
 			// used only when no entry matches all five counts.
-			FormsVersionSignature magicMatch = null;
+			FormsVersionSignature typeCountMatch = null;
 
 			// Example: typeCount 227 with other counts that match nothing. The first entry with
 			// 227 seen from the end is the one listing the 1.5.0 pre-release versions, so those
 			// are returned with exactMatch false.
-			for (int i = _Signatures.Length - 1; i >= 0; i--) {
-				var sig = _Signatures [i];
+			for (int i = _signatures.Length - 1; i >= 0; i--) {
+				var sig = _signatures [i];
 
 				if (sig.TypeCount == typeCount) {
 					// good type count match
-					if (magicMatch == null) {
+					if (typeCountMatch == null) {
 						// Only the first type-count match from the end is kept; older entries with
 						// the same count never replace it.
-						magicMatch = sig;
+						typeCountMatch = sig;
 					}
 
 					// An exact match also requires the type count checked above and returns at
@@ -113,11 +113,11 @@ namespace UXDivers.Gorilla
 
 			// No entry shares the type count, for example typeCount 999, so the newest signature
 			// in the table is returned.
-			if (magicMatch == null) {
-				magicMatch = _Signatures [_Signatures.Length - 1];
+			if (typeCountMatch == null) {
+				typeCountMatch = _signatures [_signatures.Length - 1];
 			}
 
-			return magicMatch.Versions;
+			return typeCountMatch.Versions;
 		}
 	}
 }

@@ -12,7 +12,7 @@ namespace UXDivers.Gorilla
 		event EventHandler<BackendKnownAssembliesEventArgs> KnownAssembliesRequested;
 		event EventHandler<IncompatibleServerEventArgs> IncompatibleServer;
 
-		void Connect(Uri serverAddres, bool userRequested);
+		void Connect(Uri serverAddress, bool userRequested);
 		void On<TData>(string messageName, Action<TData> handler);
 		void Emit<TData>(string message, TData data);
 		void Disconnect (bool userRequested);

@@ -7,7 +7,7 @@ namespace UXDivers.Gorilla
 		private readonly StringBuilder _builder;
 		private int _indentationLevel;
 		private bool _beginningOfLine = true;
-		private const string IndentationCunck = "  ";
+		private const string IndentationChunk = "  ";
 
 		public IndentedOutputFormatter(StringBuilder builder)
 		{
@@ -73,7 +73,7 @@ namespace UXDivers.Gorilla
 		{
 			for (int i = 0; i < _indentationLevel; i++)
 			{
-				_builder.Append(IndentationCunck);
+				_builder.Append(IndentationChunk);
 			}
 		}
 	}

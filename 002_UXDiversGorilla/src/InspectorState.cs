@@ -7,7 +7,7 @@ namespace UXDivers.Gorilla
 	internal class InspectorState
 	{
 		private readonly Func<PropertyInfo, bool> _analyzeIfIsImageProperty;
-		private readonly Dictionary<Assembly, Dictionary<string, string>> _inspectorState;
+		private readonly Dictionary<Assembly, Dictionary<string, string>> _namespacePrefixes;
 		private readonly Func<Type, PropertyInfo, DataTemplateRestriction> _getRestriction;
 		Dictionary<PropertyInfo, DataTemplateRestriction> _propertyRestrictions;
 
@@ -26,7 +26,7 @@ namespace UXDivers.Gorilla
 			_getRestriction = getRestriction;
 
 			//main dictionary with key Assembly and value of a namespace <-> prefix dictionary
-			_inspectorState = new Dictionary<Assembly, Dictionary<string, string>>();
+			_namespacePrefixes = new Dictionary<Assembly, Dictionary<string, string>>();
 		}
 
 		internal bool IsFormsAssembly { get; }
@@ -55,10 +55,10 @@ namespace UXDivers.Gorilla
 			}
 
 			Dictionary<string, string> assemblyNamespaceTable;
-			if (!_inspectorState.TryGetValue(assembly, out assemblyNamespaceTable))
+			if (!_namespacePrefixes.TryGetValue(assembly, out assemblyNamespaceTable))
 			{
 				assemblyNamespaceTable = new Dictionary<string, string>();
-				_inspectorState.Add(assembly, assemblyNamespaceTable);
+				_namespacePrefixes.Add(assembly, assemblyNamespaceTable);
 			}
 			else
 			{
@@ -77,7 +77,7 @@ namespace UXDivers.Gorilla
 
 		internal IEnumerable<NamespaceDefinition> GetPrefixes()
 		{
-			foreach (var assemblyPair in _inspectorState)
+			foreach (var assemblyPair in _namespacePrefixes)
 			{
 				foreach (var namespacePair in assemblyPair.Value)
 				{
@@ -101,11 +101,11 @@ namespace UXDivers.Gorilla
 				foreach (var item in _propertyRestrictions)
 				{
 					var property = item.Key;
-					var retriction = item.Value;
+					var restriction = item.Value;
 					builder.StartObject(property.Name);
 
 					//check object type T
-					var typeRestriction = retriction as DataTemplateSpecificTypeRestriction;
+					var typeRestriction = restriction as DataTemplateSpecificTypeRestriction;
 					if (typeRestriction != null)
 					{
 						builder.StartObject("type");
@@ -117,7 +117,7 @@ namespace UXDivers.Gorilla
 					else
 					{
 						//check generic type T
-						var genericRestriction = retriction as DataTemplateGenericTypeRestriction;
+						var genericRestriction = restriction as DataTemplateGenericTypeRestriction;
 						if (genericRestriction != null)
 						{
 							builder.AddIntValue("genericParameterIndex", genericRestriction.GenericParameterIndex);
@@ -125,7 +125,7 @@ namespace UXDivers.Gorilla
 							builder.EndObject();
 						}
 						else
-							throw new GorillaCriticalException(string.Format("Unknown restriction type '{0}'.", retriction.GetType().FullName));
+							throw new GorillaCriticalException(string.Format("Unknown restriction type '{0}'.", restriction.GetType().FullName));
 					}
 				}
 
@@ -195,12 +195,12 @@ namespace UXDivers.Gorilla
 			//check for restrictions
 			if (_getRestriction != null)
 			{
-				var retriction = _getRestriction(property.DeclaringType, property);
-				if (retriction != null)
+				var restriction = _getRestriction(property.DeclaringType, property);
+				if (restriction != null)
 				{
 					if (_propertyRestrictions == null)
 						_propertyRestrictions = new Dictionary<PropertyInfo, DataTemplateRestriction>();
-					_propertyRestrictions.Add(property, retriction);
+					_propertyRestrictions.Add(property, restriction);
 				}
 			}
 		}
@@ -212,13 +212,13 @@ namespace UXDivers.Gorilla
 			//check for restrictions
 			if (_getRestriction != null)
 			{
-				var retriction = _getRestriction(type, property);
-				if (retriction != null)
+				var restriction = _getRestriction(type, property);
+				if (restriction != null)
 				{
 					if (_propertyRestrictions == null)
 						_propertyRestrictions = new Dictionary<PropertyInfo, DataTemplateRestriction>();
 
-					_propertyRestrictions.Add(property, retriction);
+					_propertyRestrictions.Add(property, restriction);
 				}
 			}
 

@@ -5,7 +5,7 @@ namespace UXDivers.Gorilla
 {
 	internal class JsonWriter
 	{
-		private readonly IOutputFormatter _outputFormetter;
+		private readonly IOutputFormatter _outputFormatter;
 		private Stack<ParentData> _isObjectStack;
 
 		public JsonWriter(StringBuilder builder)
@@ -13,9 +13,9 @@ namespace UXDivers.Gorilla
 		{
 		}
 
-		public JsonWriter(IOutputFormatter outputFormetter)
+		public JsonWriter(IOutputFormatter outputFormatter)
 		{
-			_outputFormetter = outputFormetter;
+			_outputFormatter = outputFormatter;
 			_isObjectStack = new Stack<ParentData>();
 		}
 
@@ -28,8 +28,8 @@ namespace UXDivers.Gorilla
 		{
 			if (_isObjectStack.Count == 0)
 			{
-				_outputFormetter.Append("{");
-				_outputFormetter.IncrementIndent();
+				_outputFormatter.Append("{");
+				_outputFormatter.IncrementIndent();
 			}
 			else
 			{
@@ -37,36 +37,36 @@ namespace UXDivers.Gorilla
 
 				if (parentData.ItemCount > 0)
 				{
-					_outputFormetter.Append(',').AppendLine();
+					_outputFormatter.Append(',').AppendLine();
 				}
 				else if (parentData.IsArray)
 				{
-					_outputFormetter.AppendLine();
+					_outputFormatter.AppendLine();
 				}
 
 				if (parentData.IsArray)
 				{
-					_outputFormetter.Append("{");
-					_outputFormetter.IncrementIndent();
+					_outputFormatter.Append("{");
+					_outputFormatter.IncrementIndent();
 				}
 				else
 				{
-					_outputFormetter.Append('"').Append(name).Append('"').Append(": {");
-					_outputFormetter.IncrementIndent();
+					_outputFormatter.Append('"').Append(name).Append('"').Append(": {");
+					_outputFormatter.IncrementIndent();
 				}
 
 				parentData.ItemCount++;
 			}
 
-			_outputFormetter.AppendLine();
+			_outputFormatter.AppendLine();
 			_isObjectStack.Push(new ParentData(true));
 		}
 
 		public void EndObject()
 		{
 			_isObjectStack.Pop();
-			_outputFormetter.DecrementIndent();
-			_outputFormetter.AppendLine().Append("}");
+			_outputFormatter.DecrementIndent();
+			_outputFormatter.AppendLine().Append("}");
 		}
 
 		public void StartArray()
@@ -78,8 +78,8 @@ namespace UXDivers.Gorilla
 		{
 			if (_isObjectStack.Count == 0)
 			{
-				_outputFormetter.AppendLine("[");
-				_outputFormetter.IncrementIndent();
+				_outputFormatter.AppendLine("[");
+				_outputFormatter.IncrementIndent();
 			}
 			else
 			{
@@ -87,19 +87,19 @@ namespace UXDivers.Gorilla
 
 				if (parentData.ItemCount > 0)
 				{
-					_outputFormetter.Append(',').AppendLine();
+					_outputFormatter.Append(',').AppendLine();
 				}
 				else if (parentData.IsArray)
 				{
-					_outputFormetter.AppendLine();
+					_outputFormatter.AppendLine();
 				}
 
 				if (parentData.IsObject)
 				{
-					_outputFormetter.Append('"').Append(name).Append('"').Append(": ");
+					_outputFormatter.Append('"').Append(name).Append('"').Append(": ");
 				}
-				_outputFormetter.Append("[");
-				_outputFormetter.IncrementIndent();
+				_outputFormatter.Append("[");
+				_outputFormatter.IncrementIndent();
 
 				parentData.ItemCount++;
 			}
@@ -110,8 +110,8 @@ namespace UXDivers.Gorilla
 		public void EndArray()
 		{
 			_isObjectStack.Pop();
-			_outputFormetter.DecrementIndent();
-			_outputFormetter.Append("]");
+			_outputFormatter.DecrementIndent();
+			_outputFormatter.Append("]");
 		}
 
 		private bool WithinArray
@@ -129,32 +129,32 @@ namespace UXDivers.Gorilla
 			ParentData parentData = _isObjectStack.Peek();
 			if (parentData.ItemCount > 0)
 			{
-				_outputFormetter.Append(',').AppendLine();
+				_outputFormatter.Append(',').AppendLine();
 			}
 			else if (parentData.IsArray)
 			{
-				_outputFormetter.AppendLine();
+				_outputFormatter.AppendLine();
 			}
 
 			if (parentData.IsObject)
 			{
-				_outputFormetter.Append('"').Append(name).Append('"').Append(": ");
+				_outputFormatter.Append('"').Append(name).Append('"').Append(": ");
 			}
 
 			if (value == null)
 			{
-				_outputFormetter.Append("null");
+				_outputFormatter.Append("null");
 			}
 			else
 			{
 				if (valueRequiresQuotes)
 				{
-					_outputFormetter.Append('"');
+					_outputFormatter.Append('"');
 				}
-				_outputFormetter.Append(value);
+				_outputFormatter.Append(value);
 				if (valueRequiresQuotes)
 				{
-					_outputFormetter.Append('"');
+					_outputFormatter.Append('"');
 				}
 			}
 

@@ -8,10 +8,6 @@ namespace UXDivers.Gorilla
 {
 	public static class LogToDebug
 	{
-		// declared again to work around compiler issues
-		private static EventHandler<LogEventArgs> _Internal_UXDiversGorilla_NewMessage;
-		private static EventHandler<LogEventArgs> _Internal_UXDiversGorilla_OnCriticalError;
-
 		/// <summary>
 		/// Sets the global log level and subscribes. Calling Start twice subscribes twice, so each
 		/// message is written twice until Stop is called as often.

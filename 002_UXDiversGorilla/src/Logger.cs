@@ -87,7 +87,7 @@ namespace UXDivers.Gorilla
 		/// <param name="message">The log message.</param>
 		public static void LogVerbose(string message)
 		{
-			if ((int)LogLevel >= (int)LogLevel.Verbose)
+			if (LogLevel >= LogLevel.Verbose)
 			{
 				LogMessage(message, LogLevel.Verbose);
 			}
@@ -100,7 +100,7 @@ namespace UXDivers.Gorilla
 		/// <param name="data">The arguments.</param>
 		public static void LogVerbose(string format, params object[] data)
 		{
-			if ((int)LogLevel >= (int)LogLevel.Verbose)
+			if (LogLevel >= LogLevel.Verbose)
 			{
 				LogMessage(string.Format(format, data), LogLevel.Verbose);
 			}
@@ -112,7 +112,7 @@ namespace UXDivers.Gorilla
 		/// <param name="message">The log message.</param>
 		public static void LogInfo(string message)
 		{
-			if ((int)LogLevel >= (int)LogLevel.Info)
+			if (LogLevel >= LogLevel.Info)
 			{
 				LogMessage(message, LogLevel.Info);
 			}
@@ -125,7 +125,7 @@ namespace UXDivers.Gorilla
 		/// <param name="data">The arguments.</param>
 		public static void LogInfo(string format, params object[] data)
 		{
-			if ((int)LogLevel >= (int)LogLevel.Info)
+			if (LogLevel >= LogLevel.Info)
 			{
 				LogMessage(string.Format(format, data), LogLevel.Info);
 			}
@@ -137,7 +137,7 @@ namespace UXDivers.Gorilla
 		/// <param name="ex">The exception.</param>
 		public static void LogError(Exception ex)
 		{
-			if ((int)LogLevel >= (int)LogLevel.Error)
+			if (LogLevel >= LogLevel.Error)
 			{
 				LogMessage(null, LogLevel.Error, ex);
 			}
@@ -150,7 +150,7 @@ namespace UXDivers.Gorilla
 		/// <param name="message">Aditional message arguments.</param>
 		public static void LogError(Exception ex, string message)
 		{
-			if ((int)LogLevel >= (int)LogLevel.Error)
+			if (LogLevel >= LogLevel.Error)
 			{
 				LogMessage(message, LogLevel.Error, ex);
 			}
@@ -166,7 +166,7 @@ namespace UXDivers.Gorilla
 		/// </remarks>
 		public static void LogError(string format, params object[] data)
 		{
-			if ((int)LogLevel >= (int)LogLevel.Error)
+			if (LogLevel >= LogLevel.Error)
 			{
 				LogMessage(string.Format(format, data), LogLevel.Error);
 			}
