@@ -127,9 +127,9 @@ namespace UXDivers.Gorilla.Platform
 		static bool HasSocketError (Exception ex, params SocketError[] errors)
 		{
 			for (; ex != null; ex = ex.InnerException) {
-				var sex = ex as SocketException;
-				if (sex != null) {
-					return Array.IndexOf (errors, sex.SocketErrorCode) >= 0;
+				var socketException = ex as SocketException;
+				if (socketException != null) {
+					return Array.IndexOf (errors, socketException.SocketErrorCode) >= 0;
 				}
 			}
 			return false;
@@ -314,20 +314,16 @@ namespace UXDivers.Gorilla.Platform
 				}
 			}
 
-			WebResponse response;
-
-			response = await request.GetResponseAsync();
+			var response = await request.GetResponseAsync();
 			string result;
 			using (var responseStream = response.GetResponseStream ())
 			using (var streamReader = new StreamReader(responseStream)) {
 				result = await streamReader.ReadToEndAsync ();
 			}
 
-			TResult cresult = typeof(TResult) == typeof(string) ?
+			return typeof(TResult) == typeof(string) ?
 					(TResult)(object)result:
 					JsonConvert.DeserializeObject<TResult> (result);
-
-			return cresult;
 		}
 
 		Quobject.SocketIoClientDotNet.Client.Socket _socket;

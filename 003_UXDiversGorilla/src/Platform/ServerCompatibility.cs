@@ -27,7 +27,7 @@ namespace UXDivers.Gorilla.Platform
 
 		internal static bool IsCompatible(string serverVersion, string[] compatibleSdkVersions)
 		{
-			string selfVersion = "0.9.1.2";
+			string selfVersion = SdkProtocolSupport.SdkVersion;
 			if(selfVersion == serverVersion)
 			{
 				return true;
